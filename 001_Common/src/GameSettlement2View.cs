@@ -4,7 +4,6 @@ using BelviNia.TJAndroid;
 using System;
 using System.Collections;
 using DG.Tweening;
-using BelviNia.TJIOS;
 
 /// <summary>
 /// Result screen for a passed level that can also hand out one random bonus item when stars were

@@ -4,7 +4,6 @@ using BelviNia.TJAndroid;
 using BelviNia.TJAndroid.Ads;
 using System.Collections;
 using DG.Tweening;
-using BelviNia.TJIOS;
 
 /// <summary>
 /// Result screen that also offers a revive through a Spin item, a rewarded ad or a small payment.

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using UnityEngine.UI;
 using DG.Tweening;
-using BelviNia.TJIOS;
 using BelviNia.TJAndroid.Ads;
 using BelviNia.TJAndroid;
 public class InitView : MonoBehaviour {

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using DG.Tweening;
 using UnityEngine.UI;
-using TJTools.BackForward;
 
 /// <summary>
 /// Scrollable level map. Level i sits on floor i / LevelPos.Length, each floor 2000 units tall, at

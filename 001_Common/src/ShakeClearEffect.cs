@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using DG.Tweening;
-using DG.Tweening.Core;
-using DG.Tweening.Plugins.Options;
 
 /// <summary>
 /// Spawns an expanding copy of the prefab every 0.1 s while fading in for 0.9 s. It then stops

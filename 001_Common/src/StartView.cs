@@ -1,8 +1,6 @@
 using UnityEngine;
 using DG.Tweening;
-using TJTools.BackForward;
 using UnityEngine.UI;
-using uTools;
 
 public class StartView : View<StartView>
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using SimpleFramework;
 using UnityEngine.UI;
 using DG.Tweening;
 using PathologicalGames;

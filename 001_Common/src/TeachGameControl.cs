@@ -1,14 +1,8 @@
 using System;
 using DG.Tweening;
-using DG.Tweening.Core;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using DG.Tweening.Plugins.Options;
-using DG.Tweening.Plugins;
-using DG.Tweening.CustomPlugins;
-using DG.Tweening.Plugins.Core;
-using DG.Tweening.Plugins.Core.PathCore;
 using Random = UnityEngine.Random;
 
 public class TeachGameControl : EXMonoBehaviour

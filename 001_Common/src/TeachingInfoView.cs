@@ -2,7 +2,6 @@ using DG.Tweening;
 using UnityEngine;
 using System.Collections;
 using UnityEngine.UI;
-using DG.Tweening.Plugins.Options;
 
 public class TeachingInfoView : View<TeachingInfoView> {
 
