@@ -63,6 +63,7 @@ public class GFXQuality : MonoBehaviour
 
 	public void Apply(EQualityLevel Quality)
 	{
+        Apply(SettingsGroup[(int)Quality]);
     }
     private void Apply(Settings InSettings)
     {

@@ -32,7 +32,7 @@ public class InfiniteLevelButton : EXMonoBehaviour
         {
             if (levelData.locked)
             {
-                PromptBox.Create(transform.position, string.Format(LanguageManager.Get("Collect {0} stars in {1}~{2} to unlock"), levelData.startlevel, levelData.endlevel, levelData.limit), null, "hlddd/未标题-2-恢复的_0006_图层-35.png", 1);
+                PromptBox.Create(transform.position, string.Format(LanguageManager.Get("Collect {0} stars in {1}~{2} to unlock"), levelData.limit, levelData.startlevel, levelData.endlevel), null, "hlddd/未标题-2-恢复的_0006_图层-35.png", 1);
             }
             else
             {

@@ -41,9 +41,8 @@ public class LotteryView : View<LotteryView> {
 
         } else {
             titleGO.localPosition = new Vector3(0, 413, 0);
-            // DailyGiftTime is split on ':' and the fields are read by index. Hours and minutes
-            // are fields 0 and 1; the seconds case reads field 3, so it needs at least four
-            // fields.
+            // DailyGiftTime is split on ':' and the fields are read by index: hours, minutes and
+            // seconds are fields 0, 1 and 2.
             var a = GameData.DailyGiftTime.Split(new char[] { ':' });
             if (a[0] != "00") {
                 // Leading zeros are dropped; "05" shows as "5".
@@ -53,7 +52,7 @@ public class LotteryView : View<LotteryView> {
                 timeText.text = a[1].TrimStart(new char[] { '0' });
                 timeUnitText.text = "分钟";
             } else {
-                timeText.text = a[3].TrimStart(new char[] { '0' });
+                timeText.text = a[2].TrimStart(new char[] { '0' });
                 timeUnitText.text = "秒";
             }
             wheelGO.SetActive(false);

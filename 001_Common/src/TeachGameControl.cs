@@ -216,8 +216,8 @@ public class TeachGameControl : EXMonoBehaviour
                 OnSkullCollider(wheelBead);
             }
 
-            // This reads BeadWheel, not TeachBeadWheel.
-            if (wheelBead.beadType == BeadType.zombie && BeadWheel.Instance.HasBead(collideBead.point))
+            // Only a bead still on the teaching wheel (not popped) turns into a zombie.
+            if (wheelBead.beadType == BeadType.zombie && TeachBeadWheel.Instance.HasBead(collideBead.point))
             {
                 OnZombieCollider(collideBead);
             }

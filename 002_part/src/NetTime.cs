@@ -9,6 +9,7 @@ public class NetTime
     private static Stopwatch _Stopwatch = new Stopwatch();
     private static Timer _Retry;
     private static DateTime _SyncTime;
+    public static string Url = "http://www.hko.gov.hk/cgi-bin/gts/time5a.pr";
 
     public static void Sync()
     {
@@ -18,7 +19,7 @@ public class NetTime
         }
         try
         {
-            WebRequest request = WebRequest.Create("http://www.hko.gov.hk/cgi-bin/gts/time5a.pr");
+            WebRequest request = WebRequest.Create(Url);
             WebResponse response = request.GetResponse();
             long t = 0;
             using (var streamReader = new StreamReader(response.GetResponseStream()))

@@ -20,13 +20,12 @@ namespace Common
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
             request.Method = "GET";
             request.Timeout = timeout;
-            request.BeginGetResponse(new AsyncCallback(OnRespone), callback);
-
             HttpWebResponse callbackRes = request.GetResponse() as HttpWebResponse;
+            callback(callbackRes);
 
             if (callbackRes.StatusCode == HttpStatusCode.OK)
             {
-                return callbackRes.GetResponseStream().ToString();
+                return new StreamReader(callbackRes.GetResponseStream()).ReadToEnd();
             }
 
             return null;

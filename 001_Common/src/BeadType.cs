@@ -1,0 +1,22 @@
+public enum BeadType
+{
+    None = 0,
+    bubble_1 = 1,
+    bubble_2 = 2,
+    bubble_3 = 3,
+    bubble_4 = 4,
+    bubble_5 = 5,
+    bubble_6 = 6,
+    random = 7,
+    icebox = 8,
+    rock = 9,
+    skull = 10,
+    zombie = 11,
+    icebox_spread = 12,
+    bomb = 13,
+    black_hole = 14,
+    snowball = 15,
+    gear = 16,
+    meteor = 17,
+    rangeClear = 18,
+}

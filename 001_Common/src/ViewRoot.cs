@@ -1,0 +1,94 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// The UI root: a stack of views, the top one current. Views are parented to this transform.
+/// </summary>
+public class ViewRoot : MonoBehaviour {
+
+    public static ViewRoot Main;
+
+    public static readonly Vector2 GameResolution = new Vector2(720, 1280);
+
+    /// <summary>
+    /// UI units per world unit.
+    /// </summary>
+    public const float WorldScale = 100;
+
+    readonly List<ViewInfo> infos = new List<ViewInfo>();
+    readonly List<BaseView> views = new List<BaseView>();
+
+    public BaseView CurrentView {
+        get { return views.Count > 0 ? views[views.Count - 1] : null; }
+    }
+
+    void Awake() {
+        Main = this;
+    }
+
+    void Update() {
+        if (Input.GetKeyDown(KeyCode.Escape) && CurrentView != null) {
+            CurrentView.OnCurrentViewESC();
+        }
+    }
+
+    /// <summary>
+    /// Goes forward: the current view is hidden under the new one.
+    /// </summary>
+    public void IntoView(ViewInfo info) {
+        if (CurrentView != null) CurrentView.Hide();
+        OpenView(info);
+    }
+
+    /// <summary>
+    /// Opens the view over the current one, which stays shown.
+    /// </summary>
+    public void OpenView(ViewInfo info) {
+        // The create callback instantiates the prefab; its EXAwake makes it BaseView.Instance.
+        info.GetInstance();
+        infos.Add(info);
+        views.Add(BaseView.Instance);
+    }
+
+    public void RemoveCurrentView() {
+        ReturnLastView(1);
+    }
+
+    /// <summary>
+    /// Destroys the top n views and shows the one left on top.
+    /// </summary>
+    public void ReturnLastView(int n) {
+        for (int i = 0; i < n && views.Count > 0; i++) {
+            Pop();
+        }
+        if (CurrentView != null) CurrentView.Show();
+    }
+
+    /// <summary>
+    /// Goes back to the latest view opened from info; goes into it when it is not open.
+    /// </summary>
+    public void ReturnTo(ViewInfo info) {
+        int i = infos.LastIndexOf(info);
+        if (i < 0) {
+            IntoView(info);
+        } else {
+            ReturnLastView(views.Count - 1 - i);
+        }
+    }
+
+    /// <summary>
+    /// Destroys the current view and makes it anew from the same info.
+    /// </summary>
+    public void RefreshCurrentView() {
+        var info = infos[infos.Count - 1];
+        Pop();
+        OpenView(info);
+    }
+
+    void Pop() {
+        int last = views.Count - 1;
+        if (views[last] != null) Destroy(views[last].gameObject);
+        views.RemoveAt(last);
+        infos.RemoveAt(last);
+    }
+}
