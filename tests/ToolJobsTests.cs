@@ -1,0 +1,448 @@
+// Jobs 13-20 of shared/JOBS.md: sound and counters, banner, SDK demo screen, rating screen, graphics
+// quality, file picker, network time and the helpers; then the rules and error paths they rest on.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Common;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+public class ToolJobsTests : IDisposable
+{
+    readonly StringWriter log = new StringWriter();
+    readonly TextWriter console = Console.Out;
+    readonly string cwd = Directory.GetCurrentDirectory();
+    readonly string dir = Path.Combine(Path.GetTempPath(), "ToolJobsTests." + Guid.NewGuid().ToString("N"));
+    readonly List<HttpListener> servers = new List<HttpListener>();
+
+    public ToolJobsTests()
+    {
+        UnityStandIn.Reset();
+        UnityStandIn.PlayerPrefsFile = Path.Combine(Path.GetTempPath(), "ToolJobsTests.PlayerPrefs.json");
+        PlayerPrefs.DeleteAll();
+        EXMonoBehaviour.Preloading = false;
+        NetTime.Url = TimeServer.Start();
+        Directory.CreateDirectory(dir);
+        Console.SetOut(log);
+    }
+
+    public void Dispose()
+    {
+        Console.SetOut(console);
+        Directory.SetCurrentDirectory(cwd);
+        Directory.Delete(dir, true);
+        foreach (var s in servers) s.Stop();
+        UnityStandIn.SetScreen(720, 1280, 320);
+        UnityStandIn.Reset();
+    }
+
+    static T Make<T>() where T : Component => new GameObject(typeof(T).Name).AddComponent<T>();
+
+    string[] Lines() => log.ToString().Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
+
+    static void Until(Func<bool> done, double seconds)
+    {
+        for (var end = DateTime.UtcNow.AddSeconds(seconds); !done() && DateTime.UtcNow < end;) Thread.Sleep(20);
+    }
+
+    static void Click(float x, float y, int clicks = 1)
+    {
+        UnityStandIn.QueueGUIEvent(new UnityEngine.Event { type = EventType.MouseDown, mousePosition = new Vector2(x, y), clickCount = clicks });
+        UnityStandIn.Step();
+    }
+
+    static int FreePort()
+    {
+        var l = new TcpListener(IPAddress.Loopback, 0);
+        l.Start();
+        int port = ((IPEndPoint)l.LocalEndpoint).Port;
+        l.Stop();
+        return port;
+    }
+
+    /// <summary>A local HTTP server answering its n-th request (from 0) with answer(n).</summary>
+    string Serve(Func<int, (int status, string body)> answer)
+    {
+        string url = "http://127.0.0.1:" + FreePort() + "/";
+        var l = new HttpListener();
+        l.Prefixes.Add(url);
+        l.Start();
+        servers.Add(l);
+        Task.Run(async () =>
+        {
+            for (int n = 0; ; n++)
+            {
+                HttpListenerContext c;
+                try { c = await l.GetContextAsync(); } catch (Exception) { return; }
+                var (status, body) = answer(n);
+                var bytes = Encoding.UTF8.GetBytes(body);
+                c.Response.StatusCode = status;
+                c.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                c.Response.Close();
+            }
+        });
+        return url;
+    }
+
+    // NetTime keeps its sync for the whole process; these tests start from an unsynced one.
+    static void Unsync() => typeof(NetTime).GetField("_SyncTime", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, default(DateTime));
+
+    static AudioSource Playing(string path) =>
+        ((Dictionary<string, AudioSource>)typeof(SoundManager).GetField("sources", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))
+        .TryGetValue(path, out var s) && s != null && s.isPlaying ? s : null;
+
+    static InfoBar Bar(InfoBar.BarType type)
+    {
+        var bar = Make<InfoBar>();
+        bar.barType = type;
+        bar.numText = bar.gameObject.AddComponent<Text>();
+        return bar;
+    }
+
+    /// <summary>Saved records: level 1 with 3 stars, level 2 with 2, levels up to `open` unlocked.</summary>
+    static void Records(int open)
+    {
+        PlayerPrefs.SetString("LevelRecord", "[" + string.Join(",", Enumerable.Range(1, 40)
+            .Select(i => "[" + (i == 1 ? 3 : i == 2 ? 2 : 0) + ",0," + (i <= open ? 0 : 1) + "]")) + "]");
+        GameData.Init();
+    }
+
+    // Job 13
+    [Fact]
+    public void SoundButton_KeepsTheToggleInPlayerPrefs_AndMutesPlay()
+    {
+        var button = Make<SoundButton>();
+        button.buttonImage = Make<Image>();
+        UnityStandIn.Step();
+        Assert.Null(button.buttonImage.overrideSprite);
+        button.OnClick();
+        Assert.NotNull(button.buttonImage.overrideSprite);
+
+        UnityStandIn.Reset(); // the next start, same PlayerPrefs file
+        button = Make<SoundButton>();
+        button.buttonImage = Make<Image>();
+        UnityStandIn.Step();
+        Assert.NotNull(button.buttonImage.overrideSprite);
+        string clip = "sound/" + Guid.NewGuid();
+        SoundManager.Play(clip);
+        Assert.Null(Playing(clip));
+
+        button.OnClick();
+        Assert.Null(button.buttonImage.overrideSprite);
+        SoundManager.Play(clip);
+        Assert.NotNull(Playing(clip));
+    }
+
+    // Job 13
+    [Fact]
+    public void InfoBars_ShowTheSavedStarLaserAndSpinCounts()
+    {
+        Records(9);
+        Prop.ChangeCount(PropType.Laser, 4);
+        Prop.ChangeCount(PropType.Spin, 2);
+        var bars = new[] { InfoBar.BarType.star, InfoBar.BarType.laser, InfoBar.BarType.spin }.Select(Bar).ToArray();
+        UnityStandIn.Step();
+        Assert.Equal(new[] { "5", "4", "2" }, bars.Select(b => b.numText.text));
+        Assert.All(bars, b => Assert.True(b.gameObject.activeSelf));
+    }
+
+    [Theory]
+    [InlineData(InfoBar.BarType.laser, PropType.Laser, 9)]
+    [InlineData(InfoBar.BarType.spin, PropType.Spin, 5)]
+    public void InfoBar_HidesWhileItsPropIsLocked_AndShowsOnceItsLevelOpens(InfoBar.BarType type, PropType prop, int level)
+    {
+        Records(1);
+        var bar = Bar(type);
+        UnityStandIn.Step();
+        Assert.False(bar.gameObject.activeSelf);
+
+        GameData.LevelDatas[level - 1].locked = false;
+        Prop.ChangeCount(prop, 1);
+        var opened = Bar(type);
+        UnityStandIn.Step();
+        Assert.True(opened.gameObject.activeSelf);
+        Assert.Equal("1", opened.numText.text);
+    }
+
+    // Job 14
+    [Fact]
+    public void Banner_ClosingHidesItsCloseButton()
+    {
+        Scene.Build();
+        var banner = BannerControl.instance;
+        banner.ShowCloseBannerBtn();
+        Assert.True(banner.BannerCloseBtn.activeSelf);
+        banner.CloseBanner();
+        Assert.False(banner.BannerCloseBtn.activeSelf);
+        Assert.Contains("close banner", Lines());
+    }
+
+    // Job 15: two buttons a row (a row is a tenth of the 1280 px screen), the rewarded ad and the
+    // pay button alone on theirs, then share, analytics and quit.
+    [Fact]
+    public void DemoScreen_EachButtonCallsItsSdkCallAndLogsTheAnswer()
+    {
+        Make<Demo>();
+        foreach (var (x, row) in new[] { (180, 0), (540, 0), (180, 1), (540, 1), (180, 2), (540, 2), (360, 3), (360, 4), (180, 5), (540, 5), (180, 6), (540, 6), (360, 7) })
+            UnityStandIn.QueueGUIEvent(new UnityEngine.Event { type = EventType.MouseDown, mousePosition = new Vector2(x, 128 * row + 64), clickCount = 1 });
+        UnityStandIn.Step();
+        Assert.Equal(new[]
+        {
+            "接收到屏蔽回调:Close",
+            "横幅展示失败", "插屏展示失败", "插屏状态:False", "激励插屏展示失败", "激励插屏状态:False",
+            "TJSDKBase.PayAndroid 1 20钻石 -> False", "支付失败", "分享失败", "分享失败",
+            "TJSDKBase.AnalyzeEvent 自定义事件1", "TJSDKBase.AnalyzeEvent 自定义事件2 [addCoin, 500],[addDiamond, 20]",
+            "TJSDKBase.QuitGame",
+        }, Lines());
+    }
+
+    [Fact]
+    public void DemoScreen_DrawsOnlyTheQuitButton_WhenNoFeatureIsOn()
+    {
+        var sdk = TJSDKBase.Instance;
+        sdk.hasAds = sdk.hasPay = sdk.hasShare = sdk.hasAnalyze = false;
+        try
+        {
+            Make<Demo>();
+            Click(360, 64);
+            Assert.Equal("TJSDKBase.QuitGame", Lines().Last());
+        }
+        finally { sdk.hasAds = sdk.hasPay = sdk.hasShare = sdk.hasAnalyze = true; }
+    }
+
+    [Fact]
+    public void DemoScreen_BackKeyQuitsTheGame()
+    {
+        Make<Demo>();
+        UnityStandIn.Step();
+        UnityStandIn.PressKey(KeyCode.Escape);
+        UnityStandIn.Step();
+        Assert.Equal("TJSDKBase.QuitGame", Lines().Last());
+    }
+
+    // Job 16
+    [Fact]
+    public void RatingScreen_FillsTheChannelList_AndRatesOnTheChosenChannel()
+    {
+        var rate = Make<RateTest>();
+        rate.dropDownItem = Make<Dropdown>();
+        rate.dropDownItem.captionText = Make<Text>();
+        UnityStandIn.Step();
+        var options = rate.dropDownItem.options.Select(o => o.text).ToArray();
+        Assert.Equal(Enum.GetNames(typeof(BelviNia.Rate.RateApp.Channel)), options);
+        Assert.Equal("unknown", rate.dropDownItem.captionText.text);
+        foreach (var o in options)
+        {
+            rate.dropDownItem.captionText.text = o; // what choosing the option shows
+            rate.ButtonClick();
+        }
+        Assert.Equal(options.Select(o => "TJSDKBase.RateGame " + o), Lines());
+    }
+
+    [Fact]
+    public void RatingScreen_ThrowsOnACaptionThatIsNotAChannelName()
+    {
+        var rate = Make<RateTest>();
+        rate.dropDownItem = Make<Dropdown>();
+        rate.dropDownItem.captionText = Make<Text>();
+        rate.dropDownItem.captionText.text = "Google";
+        Assert.Throws<ArgumentException>(() => rate.ButtonClick());
+    }
+
+    static GFXQuality Quality()
+    {
+        var go = new GameObject("GFX");
+        go.AddComponent<GFXQualitySelector_Android>();
+        var q = go.AddComponent<GFXQuality>();
+        // The inspector's levels: Ultra .. VeryLow at full to half resolution, fog down to Middle.
+        q.SettingsGroup = Enumerable.Range(0, 5).Select(i => new GFXQuality.Settings { Level = i, ResolutionScale = 1 - i * 0.125f, Fog = i < 3 }).ToArray();
+        return q;
+    }
+
+    // Job 17
+    [Fact]
+    public void GraphicsQuality_LowScreenPlaysAtLowAndShowsMenusAtMiddle()
+    {
+        UnityStandIn.SetScreen(480, 800, 320);
+        var q = Quality();
+        q.Initialize();
+        Assert.Equal((360, 600, 2, true), (Screen.width, Screen.height, QualitySettings.GetQualityLevel(), RenderSettings.fog));
+        q.OnEnterGameMode();
+        Assert.Equal((300, 500, 1, false), (Screen.width, Screen.height, QualitySettings.GetQualityLevel(), RenderSettings.fog));
+        Assert.Equal(GFXQuality.EQualityLevel.QL_Low, q.CurrentLevel);
+        q.OnExitGameMode();
+        Assert.Equal((360, 600, 2, true), (Screen.width, Screen.height, QualitySettings.GetQualityLevel(), RenderSettings.fog));
+    }
+
+    [Theory]
+    [InlineData(1080, 1920, 320, GFXQuality.EQualityLevel.QL_High, GFXQuality.EQualityLevel.QL_High, GFXQuality.EQualityLevel.QL_High)]
+    [InlineData(720, 1280, 480, GFXQuality.EQualityLevel.QL_Middle, GFXQuality.EQualityLevel.QL_Low, GFXQuality.EQualityLevel.QL_Middle)]
+    [InlineData(320, 480, 480, GFXQuality.EQualityLevel.QL_VeryLow, GFXQuality.EQualityLevel.QL_VeryLow, GFXQuality.EQualityLevel.QL_Middle)]
+    public void GraphicsQuality_PicksLevelsByScreenSideAndDensity(int width, int height, float dpi,
+        GFXQuality.EQualityLevel game, GFXQuality.EQualityLevel effects, GFXQuality.EQualityLevel menus)
+    {
+        UnityStandIn.SetScreen(width, height, dpi);
+        var q = Quality();
+        q.Initialize();
+        Assert.Equal(menus, q.CurrentLevel);
+        q.OnEnterGameMode();
+        Assert.Equal((game, effects), (q.CurrentLevel, q.CurrentCorrectFxLevel));
+        q.OnExitGameMode();
+        Assert.Equal(menus, q.CurrentLevel);
+    }
+
+    // The dialog fills the screen: title, folder, "..", then the list from y = 60, 20 px a row.
+    void Files()
+    {
+        Directory.CreateDirectory(Path.Combine(dir, "sub"));
+        File.WriteAllText(Path.Combine(dir, "a.txt"), "a");
+        File.WriteAllText(Path.Combine(dir, "sub", "b.txt"), "b");
+    }
+
+    // Job 18
+    [Fact]
+    public void FilePicker_DoubleClickOpensAFolderThenReturnsAFilesPath_ThenTheDialogGoesAway()
+    {
+        Files();
+        Directory.SetCurrentDirectory(dir);
+        var chosen = new List<string>();
+        FileBrowserDialog.CreateDialog(chosen.Add);
+        Click(100, 70, 2); // sub/
+        Click(100, 70, 2); // b.txt
+        Assert.Equal(new[] { Path.Combine(Directory.GetCurrentDirectory(), "sub", "b.txt") }, chosen);
+        UnityStandIn.Run(1.1f);
+        Click(100, 70, 2);
+        Assert.Single(chosen);
+    }
+
+    [Fact]
+    public void FilePicker_UpButtonOpensTheParent_AndASingleClickOnlySelects()
+    {
+        Files();
+        Directory.SetCurrentDirectory(Path.Combine(dir, "sub"));
+        var chosen = new List<string>();
+        FileBrowserDialog.CreateDialog(chosen.Add);
+        Click(100, 50); // ..
+        Click(100, 90); // a.txt, selected
+        Assert.Empty(chosen);
+        Click(100, 90, 2);
+        Assert.Equal(new[] { Path.Combine(Path.GetDirectoryName(Directory.GetCurrentDirectory()), "a.txt") }, chosen);
+    }
+
+    // Job 19
+    [Fact]
+    public void NetTime_RetriesWhileUnreachable_ThenSyncsFromTheTimeServer()
+    {
+        Unsync();
+        NetTime.Url = "http://127.0.0.1:" + FreePort() + "/";
+        NetTime.Sync();
+        Assert.False(NetTime.IsSync);
+        NetTime.Url = TimeServer.Start();
+        Until(() => NetTime.IsSync, 5);
+        Assert.True(NetTime.IsSync);
+        Assert.InRange((NetTime.Now - DateTime.Now).TotalSeconds, -2, 2);
+    }
+
+    [Fact]
+    public void NetTime_RetriesABodyWithoutEquals_AndReadsMillisecondsSince1970Utc()
+    {
+        try
+        {
+            Unsync();
+            NetTime.Url = Serve(n => (200, n == 0 ? "no time here" : "t=86400000"));
+            NetTime.Sync();
+            Assert.False(NetTime.IsSync);
+            Until(() => NetTime.IsSync, 5);
+            var expected = new DateTime(1970, 1, 2, 0, 0, 0, DateTimeKind.Utc).ToLocalTime();
+            Assert.InRange((NetTime.Now - expected).TotalSeconds, 0, 2);
+        }
+        finally
+        {
+            NetTime.Url = TimeServer.Start();
+            NetTime.Sync();
+        }
+    }
+
+    // Job 20
+    [Fact]
+    public void Helpers_AesRoundTrip_GetsFromALocalServer_Paths_AndStackOrder()
+    {
+        const string text = "泡泡 level 12: 3 stars, 4520 points";
+        Assert.Equal(text, AESUtil.Decrypt(AESUtil.Encrypt(text)));
+
+        string url = Serve(n => (200, "body " + n));
+        HttpWebResponse answered = null;
+        Assert.Equal("body 0", HttpUtil.Instance.Get(url, r => answered = r));
+        Assert.Equal(HttpStatusCode.OK, answered.StatusCode);
+        string client = null, www = null;
+        new Common.HttpClient(url, r => client = new StreamReader(r.GetResponseStream()).ReadToEnd(), 5000).Start();
+        Until(() => client != null, 5);
+        Make<MonoBehaviour>().StartCoroutine(HttpManager.RequestURL(url, w => www = w.text));
+        Until(() => { UnityStandIn.Step(); return www != null; }, 5);
+        Assert.Equal(("body 1", "body 2"), (client, www));
+
+        Assert.Equal(Application.streamingAssetsPath + "/levels.json", FileUtils.getPath("levels.json"));
+        Assert.Equal("levels.json", FileUtils.getLocalPath("levels.json"));
+
+        var stack = new StackList<int>();
+        stack.Push(1);
+        stack.Push(2);
+        stack.Push(3);
+        Assert.Equal(3, stack.Peek());
+        Assert.Equal(new[] { 3, 2, 1 }, new[] { stack.Pop(), stack.Pop(), stack.Pop() });
+        Assert.Empty(stack);
+    }
+
+    [Fact]
+    public void StackList_PeekAndPopOnEmptyThrow()
+    {
+        var stack = new StackList<string>();
+        Assert.Throws<ArgumentOutOfRangeException>(() => stack.Peek());
+        Assert.Throws<ArgumentOutOfRangeException>(() => stack.Pop());
+    }
+
+    [Fact]
+    public void AESUtil_AnswersNullForEmptyText_AndRejectsTamperedOrNonBase64Input()
+    {
+        Assert.Null(AESUtil.Encrypt(""));
+        Assert.Null(AESUtil.Decrypt(""));
+        var bytes = Convert.FromBase64String(AESUtil.Encrypt("level 7"));
+        bytes[0] ^= 0x55;
+        Assert.Throws<CryptographicException>(() => AESUtil.Decrypt(Convert.ToBase64String(bytes)));
+        Assert.Throws<FormatException>(() => AESUtil.Decrypt("not base64!"));
+    }
+
+    [Fact]
+    public void HttpHelpers_OnA404_HttpUtilThrows_TheOthersNeverCallBack()
+    {
+        int served = 0;
+        string url = Serve(n => { served = n + 1; return (404, "missing"); });
+        bool called = false;
+        Assert.Throws<WebException>(() => HttpUtil.Instance.Get(url, r => called = true));
+        new Common.HttpClient(url, r => called = true, 5000).Start();
+        Make<MonoBehaviour>().StartCoroutine(HttpManager.RequestURL(url, w => called = true));
+        Until(() => { UnityStandIn.Step(); return Lines().Any(l => l.StartsWith("[Error] Request URL error : ")); }, 5);
+        Until(() => served == 3, 5);
+        Thread.Sleep(200);
+        Assert.False(called);
+        Assert.Contains(Lines(), l => l.StartsWith("[Error] Request URL error : "));
+    }
+
+    [Fact]
+    public void HttpUtil_CallsBackButAnswersNull_OnASuccessOtherThanOk()
+    {
+        string url = Serve(n => (201, "made"));
+        HttpWebResponse answered = null;
+        Assert.Null(HttpUtil.Instance.Get(url, r => answered = r));
+        Assert.Equal(HttpStatusCode.Created, answered.StatusCode);
+    }
+}
