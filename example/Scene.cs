@@ -183,6 +183,10 @@ public static class Scene
         V<SelectLevelView>(v =>
         {
             var g = v.gameObject;
+            var scroll = Add<ScrollRect>(g, "levelScrollRect");
+            scroll.content = Add<RectTransform>(g, "levelScrollRect/scrollContext");
+            scroll.viewport = scroll.GetComponent<RectTransform>();
+            scroll.viewport.sizeDelta = new Vector2(720, 1280);
             for (int k = 0; k < 3; k++)
             {
                 N(g, "levelScrollRect/scrollContext/backgrounds" + k, 0, 2000 * k);

@@ -446,6 +446,7 @@ public class BeadWheel : EXMonoBehaviour
         if (star == 3 && !GameControl.Instance.gameOver)
         {
             GameControl.Instance.gameOver = true;
+            GameControl.Instance.DoGameOver();
             Timer.DelayToDo(this, () => GameControl.Instance.OnGameSettlement(), 1f);
         }
     }

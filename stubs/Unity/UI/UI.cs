@@ -33,7 +33,23 @@ namespace UnityEngine.UI
 
     public class ScrollRect : MonoBehaviour
     {
-        public float horizontalNormalizedPosition, verticalNormalizedPosition;
+        public RectTransform content, viewport;
+        public float horizontalNormalizedPosition;
+
+        // 0 shows the content's bottom, 1 its top; the content rises from the viewport's top edge.
+        public float verticalNormalizedPosition
+        {
+            get
+            {
+                float h = content.sizeDelta.y - viewport.sizeDelta.y;
+                return h > 0 ? (-content.localPosition.y - viewport.sizeDelta.y) / h : 0;
+            }
+            set
+            {
+                float h = Mathf.Max(0, content.sizeDelta.y - viewport.sizeDelta.y);
+                content.localPosition = new Vector3(content.localPosition.x, -viewport.sizeDelta.y - value * h, content.localPosition.z);
+            }
+        }
     }
 
     public class Dropdown : MonoBehaviour
