@@ -214,6 +214,7 @@ public static class Scene
             for (int i = 0; i < 3; i++) N(g, "starPos" + i, -150 + 150 * i, 600);
             Star(g, "infinityStar!", 0, 600);
             N(g, "changeBeadGO", 120, -560);
+            Bind(Add<PropButton>(g, "spinButton", -120, -560), "lockGO!").propType = PropType.Spin; // the Spin prop's button
         }, "laserModeCG/laserModeImage", "propContent", "BannerCloseBtn!");
         V<TeachGameView>(v => N(v.gameObject, "controlContent").transform.localScale = Vector3.one * TeachGameControl.ViewScale, "titleText", "clickGO/clickIconImage");
         V<TeachingInfoView>(v => v.yds = Enumerable.Range(0, 3).Select(i => Resources.Load<Sprite>("yd" + i)).ToArray(), "bgImage", "tipGO0", "tipGO1", "tipGO2", "ydImg");
