@@ -30,7 +30,7 @@ public static class Scene
     public static GameObject Build(string prefsFile = null)
     {
         UnityStandIn.Reset();
-        UnityStandIn.PlayerPrefsFile = prefsFile ?? Path.Combine(Path.GetTempPath(), "Scene.PlayerPrefs.json");
+        UnityStandIn.PlayerPrefsFile = prefsFile ?? Path.Combine(Path.GetTempPath(), "Scene.PlayerPrefs." + Environment.ProcessId + ".json");
         if (prefsFile == null) PlayerPrefs.DeleteAll();
         EXMonoBehaviour.Preloading = false;
         GameControl.LevelID = 1;
