@@ -46,10 +46,9 @@ namespace DG.Tweening
             return true;
         }
 
-        public void Kill(bool complete = false)
+        public void Kill()
         {
             if (killed) return;
-            if (complete && loops >= 0) Goto(Full);
             killed = true;
             DOTween.tweens.Remove(this);
         }
@@ -162,12 +161,10 @@ namespace DG.Tweening
             }
         }
 
-        internal static int Kill(object target, bool complete)
+        internal static void Kill(object target)
         {
-            int n = 0;
             foreach (var t in tweens.ToArray())
-                if (!t.killed && t.target == target) { t.Kill(complete); n++; }
-            return n;
+                if (!t.killed && t.target == target) t.Kill();
         }
     }
 
@@ -220,6 +217,6 @@ namespace DG.Tweening
         public static Tweener DOValue(this Slider s, float end, float duration)
             => DOTween.To(s, () => s.value, v => s.value = v, end, duration, F);
 
-        public static int DOKill(this Component target, bool complete = false) => DOTween.Kill(target, complete);
+        public static void DOKill(this Component target, bool complete = false) => DOTween.Kill(target);
     }
 }

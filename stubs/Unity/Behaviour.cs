@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine): Behaviour, MonoBehaviour (messages found by reflection,
-// called by UnityStandIn.Step) and coroutines (yield null/int, WaitForSeconds, nested IEnumerator/Coroutine, WWW, AsyncOperation).
+// called by UnityStandIn.Step) and coroutines (yield null/int, WaitForSeconds, nested IEnumerator/Coroutine, WWW, ResourceRequest).
 using System;
 using System.Collections;
 using System.Collections.Generic;

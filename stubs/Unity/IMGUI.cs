@@ -6,9 +6,9 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum EventType { MouseDown = 0, MouseUp = 1, Repaint = 7, Layout = 8, Used = 12 }
+    public enum EventType { MouseDown = 0, Repaint = 7, Used = 12 }
 
-    public enum KeyCode { None = 0, Escape = 27 }
+    public enum KeyCode { Escape = 27 }
 
     public class Event
     {
@@ -21,9 +21,7 @@ namespace UnityEngine
 
     public class GUIContent
     {
-        public string text;
-        public GUIContent() { }
-        public GUIContent(string text) { this.text = text; }
+        public GUIContent(string text) { }
     }
 
     public class GUIStyle

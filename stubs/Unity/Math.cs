@@ -55,17 +55,13 @@ namespace UnityEngine
         public float sqrMagnitude => x * x + y * y + z * z;
         public float magnitude => MathF.Sqrt(sqrMagnitude);
         public Vector3 normalized { get { float m = magnitude; return m > 1e-5f ? this / m : zero; } }
-        public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
         public static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
         public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
-        public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
         public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
         public static Vector3 operator *(float d, Vector3 a) => a * d;
         public static Vector3 operator /(Vector3 a, float d) => new Vector3(a.x / d, a.y / d, a.z / d);
-        public static bool operator ==(Vector3 a, Vector3 b) => (a - b).sqrMagnitude < 1e-10f;
-        public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
         public override bool Equals(object o) => o is Vector3 v && x == v.x && y == v.y && z == v.z;
         public override int GetHashCode() => HashCode.Combine(x, y, z);
         public override string ToString() => $"({x:F1}, {y:F1}, {z:F1})";
@@ -105,7 +101,6 @@ namespace UnityEngine
                 }
                 return new Vector3(Deg(ex), Deg(ey), Deg(ez));
             }
-            set { this = Euler(value); }
         }
         static float Deg(float r) { float d = r * Mathf.Rad2Deg % 360; return d < 0 ? d + 360 : d; }
         public static Quaternion Inverse(Quaternion q) => new Quaternion(-q.x, -q.y, -q.z, q.w);
@@ -136,11 +131,6 @@ namespace UnityEngine
             var t = 2 * Vector3.Cross(u, v);
             return v + q.w * t + Vector3.Cross(u, t);
         }
-        public static bool operator ==(Quaternion a, Quaternion b) => Dot(a, b) > 0.999999f;
-        public static bool operator !=(Quaternion a, Quaternion b) => !(a == b);
-        public override bool Equals(object o) => o is Quaternion q && x == q.x && y == q.y && z == q.z && w == q.w;
-        public override int GetHashCode() => HashCode.Combine(x, y, z, w);
-        public override string ToString() => $"({x:F1}, {y:F1}, {z:F1}, {w:F1})";
     }
 
     public struct Color
@@ -153,11 +143,6 @@ namespace UnityEngine
         public static Color operator +(Color x, Color y) => new Color(x.r + y.r, x.g + y.g, x.b + y.b, x.a + y.a);
         public static Color operator -(Color x, Color y) => new Color(x.r - y.r, x.g - y.g, x.b - y.b, x.a - y.a);
         public static Color operator *(Color x, float d) => new Color(x.r * d, x.g * d, x.b * d, x.a * d);
-        public static bool operator ==(Color x, Color y) => x.r == y.r && x.g == y.g && x.b == y.b && x.a == y.a;
-        public static bool operator !=(Color x, Color y) => !(x == y);
-        public override bool Equals(object o) => o is Color c && this == c;
-        public override int GetHashCode() => HashCode.Combine(r, g, b, a);
-        public override string ToString() => $"RGBA({r:F3}, {g:F3}, {b:F3}, {a:F3})";
     }
 
     public struct Color32
@@ -165,8 +150,6 @@ namespace UnityEngine
         public byte r, g, b, a;
         public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
         public static implicit operator Color(Color32 c) => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
-        public static implicit operator Color32(Color c) => new Color32(B(c.r), B(c.g), B(c.b), B(c.a));
-        static byte B(float f) => (byte)Mathf.RoundToInt(Mathf.Clamp01(f) * 255);
     }
 
     public struct Rect
@@ -178,9 +161,7 @@ namespace UnityEngine
         public float yMin => y;
         public float xMax => x + width;
         public float yMax => y + height;
-        public Vector2 size => new Vector2(width, height);
         public bool Contains(Vector2 p) => p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax;
-        public override string ToString() => $"(x:{x:F2}, y:{y:F2}, width:{width:F2}, height:{height:F2})";
     }
 
     public static class Mathf

@@ -17,18 +17,15 @@ namespace UnityEngine
         public static float deltaTime { get; internal set; }
         public static float unscaledTime { get; internal set; }
         public static int frameCount { get; internal set; }
-        public static float timeScale { get; set; } = 1;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
+        public static float fixedDeltaTime { get; } = 0.02f;
     }
 
     public static class Input
     {
-        internal static bool held, down, up;
+        internal static bool held;
         internal static HashSet<KeyCode> keys = new(), pending = new();
         public static Vector3 mousePosition { get; internal set; }
         public static bool GetMouseButton(int button) => button == 0 && held;
-        public static bool GetMouseButtonDown(int button) => button == 0 && down;
-        public static bool GetMouseButtonUp(int button) => button == 0 && up;
         public static bool GetKeyDown(KeyCode key) => keys.Contains(key);
     }
 
@@ -44,10 +41,8 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => Console.Out.WriteLine(message);
-        public static void LogWarning(object message) => Console.Out.WriteLine("[Warning] " + message);
         public static void LogError(object message) => Console.Out.WriteLine("[Error] " + message);
         public static void LogException(Exception exception) => Console.Out.WriteLine("[Exception] " + exception);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
     }
 
     public static class PlayerPrefs
@@ -74,7 +69,6 @@ namespace UnityEngine
         public static void SetInt(string key, int value) => Put(S.i, key, value);
         public static void SetFloat(string key, float value) => Put(S.f, key, value);
         public static void SetString(string key, string value) => Put(S.s, key, value);
-        public static bool HasKey(string key) => S.i.ContainsKey(key) || S.f.ContainsKey(key) || S.s.ContainsKey(key);
         public static void DeleteKey(string key) { S.i.Remove(key); S.f.Remove(key); S.s.Remove(key); }
         public static void DeleteAll() { S.i.Clear(); S.f.Clear(); S.s.Clear(); Save(); }
         public static void Save() { var s = S; File.WriteAllText(from, JsonSerializer.Serialize(s)); }
@@ -95,10 +89,10 @@ namespace UnityEngine
                     var f = Path.Combine(AppContext.BaseDirectory, "Resources", path + ext);
                     if (File.Exists(f)) return new TextAsset(File.ReadAllBytes(f)) { name = Path.GetFileName(path) };
                 }
-            if (type != typeof(Sprite) && type != typeof(Texture2D) && type != typeof(AudioClip)) return null;
+            if (type != typeof(Sprite) && type != typeof(AudioClip)) return null;
             var key = type.Name + ":" + path;
             if (!blanks.TryGetValue(key, out var b))
-                blanks[key] = b = type == typeof(Sprite) ? new Sprite() : type == typeof(Texture2D) ? new Texture2D(1, 1) : new AudioClip();
+                blanks[key] = b = type == typeof(Sprite) ? new Sprite() : new AudioClip();
             b.name = path;
             return b;
         }
@@ -107,28 +101,25 @@ namespace UnityEngine
         public static ResourceRequest LoadAsync(string path) => new ResourceRequest { asset = Load(path) };
     }
 
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+    public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork }
 
     public static class Application
     {
         public static NetworkReachability internetReachability => NetworkReachability.ReachableViaLocalAreaNetwork;
         public static string streamingAssetsPath => Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
-        public static void Quit() => Debug.Log("Application.Quit");
     }
 
-    public class AsyncOperation : YieldInstruction
+    public class ResourceRequest : YieldInstruction
     {
         public bool isDone => true;
-        public float progress => 1;
+        public Object asset { get; internal set; }
     }
-    public class ResourceRequest : AsyncOperation { public Object asset { get; internal set; } }
 
     public class WWW : YieldInstruction
     {
         readonly Task<byte[]> task;
         public WWW(string url)
         {
-            this.url = url;
             task = Task.Run(async () =>
             {
                 using var c = new System.Net.Http.HttpClient();
@@ -138,18 +129,15 @@ namespace UnityEngine
             });
         }
         internal override bool Waiting => !isDone;
-        public string url { get; }
         public bool isDone => task.IsCompleted;
         public string error => task.IsFaulted ? task.Exception.GetBaseException().Message : null;
         public byte[] bytes => task.IsCompletedSuccessfully ? task.Result : new byte[0];
         public string text => Encoding.UTF8.GetString(bytes);
     }
 
-    public sealed class Texture2D : Object { public Texture2D(int width, int height) { } }
-    public sealed class Sprite : Object { public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite(); }
+    public sealed class Sprite : Object { }
     public class TextAsset : Object
     {
-        public TextAsset(string text) { bytes = Encoding.UTF8.GetBytes(text); }
         internal TextAsset(byte[] bytes) { this.bytes = bytes; }
         public byte[] bytes { get; }
         public string text => new StreamReader(new MemoryStream(bytes), Encoding.UTF8).ReadToEnd();
@@ -160,25 +148,20 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public float volume = 1;
-        public bool loop, mute;
+        public bool loop;
         public bool isPlaying { get; private set; }
         public void Play() => isPlaying = true;
-        public void Stop() => isPlaying = false;
-        public void PlayOneShot(AudioClip clip, float volumeScale = 1) { }
     }
 
     public sealed class ParticleSystem : Component
     {
-        public bool isPlaying { get; private set; }
-        public void Play() => isPlaying = true;
-        public void Stop() => isPlaying = false;
+        public void Play() { }
     }
 
     public sealed class CanvasGroup : Behaviour
     {
         public float alpha = 1;
     }
-    public sealed class Canvas : Behaviour { }
 
     public static class Shader { public static int globalMaximumLOD { get; set; } = int.MaxValue; }
     public static class QualitySettings

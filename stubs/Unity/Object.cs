@@ -22,17 +22,13 @@ namespace UnityEngine
         static bool Null(Object o) => o is null || o.dead;
         public static bool operator ==(Object a, Object b) => Null(a) || Null(b) ? Null(a) && Null(b) : ReferenceEquals(a, b);
         public static bool operator !=(Object a, Object b) => !(a == b);
-        public static implicit operator bool(Object o) => !Null(o);
         public override bool Equals(object o) => o is Object x ? this == x : o is null && dead;
         public override int GetHashCode() => id;
         public override string ToString() => name + " (" + GetType().FullName + ")";
 
         public static void Destroy(Object obj, float t = 0) { if (!(obj is null)) UnityStandIn.destroyQueue.Add((obj, UnityStandIn.now + t)); }
-        public static void DontDestroyOnLoad(Object target) { }
 
         public static T Instantiate<T>(T original) where T : Object => Clone(original, null, false, true);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => Clone(original, parent, false, false);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => Clone(original, parent, worldPositionStays, worldPositionStays);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent = null) where T : Object
         {
             T c = Clone(original, parent, false, false, true);
@@ -70,7 +66,7 @@ namespace UnityEngine
 
         static GameObject CloneTree(GameObject s, Dictionary<object, object> map)
         {
-            var g = new GameObject(s.name, false) { self = s.self, layer = s.layer, tag = s.tag };
+            var g = new GameObject(s.name, false) { self = s.self, layer = s.layer };
             map[s] = g;
             if (s.transform is RectTransform) g.ReplaceTransform(new RectTransform());
             map[s.transform] = g.transform;
@@ -147,7 +143,6 @@ namespace UnityEngine
         [NonSerialized] internal List<Component> comps = new();
         [NonSerialized] internal bool live, self = true;
         public int layer;
-        public string tag = "Untagged";
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name, params Type[] components) : this(name, UnityStandIn.building == 0)
@@ -200,16 +195,9 @@ namespace UnityEngine
 
         public T GetComponent<T>() => (T)(object)GetComponent(typeof(T));
         public Component GetComponent(Type type) => comps.FirstOrDefault(c => !c.dead && type.IsInstanceOfType(c));
-        public T[] GetComponents<T>() => comps.Where(c => !c.dead).OfType<T>().ToArray();
         public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) =>
             Walk(includeInactive).SelectMany(g => g.comps).Where(c => !c.dead).OfType<T>().ToArray();
-        public T GetComponentInParent<T>()
-        {
-            for (var t = transform; !(t is null); t = t.p)
-                if (t.gameObject.activeInHierarchy && t.gameObject.GetComponent<T>() is T c) return c;
-            return default;
-        }
         IEnumerable<GameObject> Walk(bool inactive)
         {
             if (!inactive && !activeInHierarchy) yield break;
@@ -224,12 +212,8 @@ namespace UnityEngine
         public GameObject gameObject => go;
         public Transform transform => go.transform;
         public override string name { get => go.name; set => go.name = value; }
-        public string tag { get => go.tag; set => go.tag = value; }
         public T GetComponent<T>() => go.GetComponent<T>();
-        public Component GetComponent(Type type) => go.GetComponent(type);
-        public T[] GetComponents<T>() => go.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
-        public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
     }
 }

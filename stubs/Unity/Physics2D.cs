@@ -8,15 +8,13 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum ForceMode2D { Force, Impulse }
+    public enum ForceMode2D { Impulse }
 
     public sealed class Rigidbody2D : Component
     {
         public Vector2 velocity;
-        public float angularVelocity, gravityScale = 1, mass = 1, angularDrag = 0.05f;
-        public bool isKinematic, simulated = true;
-        public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force) =>
-            velocity += force / mass * (mode == ForceMode2D.Impulse ? 1 : Time.fixedDeltaTime);
+        public float angularVelocity, gravityScale = 1, angularDrag = 0.05f;
+        public void AddForce(Vector2 force, ForceMode2D mode) => velocity += force;
     }
 
     public class Collider2D : Behaviour
@@ -28,7 +26,7 @@ namespace UnityEngine
             get
             {
                 for (var t = transform; !(t is null); t = t.p)
-                    if (t.gameObject.GetComponent<Rigidbody2D>() is Rigidbody2D b) return b.simulated ? b : null;
+                    if (t.gameObject.GetComponent<Rigidbody2D>() is Rigidbody2D b) return b;
                 return null;
             }
         }
@@ -38,19 +36,16 @@ namespace UnityEngine
 
     public sealed class Collision2D
     {
-        internal Collision2D(Collider2D other) { collider = other; rigidbody = other.attachedRigidbody; }
+        internal Collision2D(Collider2D other) { collider = other; }
         public Collider2D collider { get; }
-        public Rigidbody2D rigidbody { get; }
         public GameObject gameObject => collider.gameObject;
-        public Transform transform => collider.transform;
     }
 
     public struct RaycastHit2D
     {
         public Collider2D collider;
-        public Vector2 point, normal;
+        public Vector2 point;
         public float distance;
-        public Transform transform => collider?.transform;
         public static implicit operator bool(RaycastHit2D h) => h.collider != null;
     }
 
@@ -88,9 +83,9 @@ namespace UnityEngine
             return (a.o - b.o).sqrMagnitude < (a.r + b.r) * (a.r + b.r);
         }
 
-        static bool Dynamic(Rigidbody2D b) => !(b is null) && !b.isKinematic;
+        static bool Dynamic(Rigidbody2D b) => !(b is null);
 
-        // A dynamic circle body overlapping a static (or kinematic) box is pushed out and its velocity reflected.
+        // A circle body overlapping a static box is pushed out and its velocity reflected.
         static void Bounce(Shape a, Shape b)
         {
             if (a.box) (a, b) = (b, a);
@@ -114,9 +109,9 @@ namespace UnityEngine
 
         internal static void Simulate(float dt)
         {
-            foreach (var b in UnityStandIn.all.OfType<Rigidbody2D>().Where(b => !b.dead && b.simulated && b.gameObject.activeInHierarchy).ToArray())
+            foreach (var b in UnityStandIn.all.OfType<Rigidbody2D>().Where(b => !b.dead && b.gameObject.activeInHierarchy).ToArray())
             {
-                if (!b.isKinematic) { b.velocity += gravity * b.gravityScale * dt; b.angularVelocity /= 1 + b.angularDrag * dt; }
+                b.velocity += gravity * b.gravityScale * dt; b.angularVelocity /= 1 + b.angularDrag * dt;
                 var t = b.transform;
                 t.position += (Vector3)(b.velocity * dt);
                 if (b.angularVelocity != 0) t.rotation = Quaternion.Euler(0, 0, b.angularVelocity * dt) * t.rotation;
@@ -131,7 +126,7 @@ namespace UnityEngine
                     if (GetIgnoreLayerCollision(a.c.gameObject.layer, b.c.gameObject.layer)) continue;
                     if (a.body is null && b.body is null || ReferenceEquals(a.body, b.body)) continue;
                     bool trig = a.c.isTrigger || b.c.isTrigger;
-                    if (!trig && !Dynamic(a.body) && !Dynamic(b.body) || !Overlap(a, b)) continue;
+                    if (!Overlap(a, b)) continue;
                     if (!trig) Bounce(a, b);
                     var key = (Math.Min(a.c.id, b.c.id), Math.Max(a.c.id, b.c.id));
                     now.Add(key);
@@ -163,15 +158,15 @@ namespace UnityEngine
             if (d == Vector2.zero) return default;
             foreach (var s in Shapes())
             {
-                if ((layerMask >> s.c.gameObject.layer & 1) == 0 || !Cast(s, origin, d, out float t, out Vector2 n) || t > distance || t >= best.distance) continue;
-                best = new RaycastHit2D { collider = s.c, distance = t, point = origin + d * t, normal = n };
+                if ((layerMask >> s.c.gameObject.layer & 1) == 0 || !Cast(s, origin, d, out float t) || t > distance || t >= best.distance) continue;
+                best = new RaycastHit2D { collider = s.c, distance = t, point = origin + d * t };
             }
             return best.collider is null ? default : best;
         }
 
-        static bool Cast(Shape s, Vector2 o, Vector2 d, out float t, out Vector2 n)
+        static bool Cast(Shape s, Vector2 o, Vector2 d, out float t)
         {
-            t = 0; n = -d;
+            t = 0;
             if (!s.box)
             {
                 var m = o - s.o;
@@ -180,7 +175,6 @@ namespace UnityEngine
                 float disc = b * b - c;
                 if (b > 0 || disc < 0) return false;
                 t = -b - MathF.Sqrt(disc);
-                n = (o + d * t - s.o).normalized;
                 return true;
             }
             float tmin = float.MinValue, tmax = float.MaxValue;
@@ -189,11 +183,11 @@ namespace UnityEngine
                 float oa = a == 0 ? o.x : o.y, da = a == 0 ? d.x : d.y, lo = (a == 0 ? s.o.x : s.o.y) - (a == 0 ? s.h.x : s.h.y), hi = lo + 2 * (a == 0 ? s.h.x : s.h.y);
                 if (Math.Abs(da) < 1e-9f) { if (oa < lo || oa > hi) return false; continue; }
                 float t1 = (lo - oa) / da, t2 = (hi - oa) / da;
-                if (Math.Min(t1, t2) > tmin) { tmin = Math.Min(t1, t2); n = a == 0 ? new Vector2(-Math.Sign(da), 0) : new Vector2(0, -Math.Sign(da)); }
+                if (Math.Min(t1, t2) > tmin) tmin = Math.Min(t1, t2);
                 tmax = Math.Min(tmax, Math.Max(t1, t2));
             }
             if (tmin > tmax || tmax < 0) return false;
-            if (tmin < 0) { n = -d; tmin = 0; }
+            if (tmin < 0) tmin = 0;
             t = tmin;
             return true;
         }

@@ -1,13 +1,12 @@
 // Stand-in for the Unity engine (UnityEngine): Transform hierarchy (local/world position, rotation, scale)
 // and a plain RectTransform (anchoredPosition is the local position's x/y).
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
 {
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal Vector3 lp, ls = Vector3.one;
         internal Quaternion lr = Quaternion.identity;
@@ -15,9 +14,7 @@ namespace UnityEngine
         [NonSerialized] internal List<Transform> kids = new();
 
         public Vector3 localPosition { get => lp; set => lp = value; }
-        public Quaternion localRotation { get => lr; set => lr = value; }
         public Vector3 localScale { get => ls; set => ls = value; }
-        public Vector3 localEulerAngles { get => lr.eulerAngles; set => lr = Quaternion.Euler(value); }
         public Vector3 position
         {
             get => p is null ? lp : p.TransformPoint(lp);
@@ -43,7 +40,7 @@ namespace UnityEngine
         }
         static Vector3 Div(Vector3 a, Vector3 b) => new Vector3(b.x == 0 ? 0 : a.x / b.x, b.y == 0 ? 0 : a.y / b.y, b.z == 0 ? 0 : a.z / b.z);
 
-        public Transform parent { get => p; set => SetParent(value); }
+        public Transform parent => p;
         public void SetParent(Transform parent) => SetParent(parent, true);
         public void SetParent(Transform parent, bool worldPositionStays)
         {
@@ -77,17 +74,14 @@ namespace UnityEngine
             p.kids.Remove(this);
             p.kids.Insert(Math.Clamp(index, 0, p.kids.Count), this);
         }
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
         public void Rotate(Vector3 eulers) => lr = lr * Quaternion.Euler(eulers);
         public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
-        public IEnumerator GetEnumerator() => kids.ToArray().GetEnumerator();
     }
 
     public sealed class RectTransform : Transform
     {
-        public Vector2 anchorMin = new Vector2(0.5f, 0.5f), anchorMax = new Vector2(0.5f, 0.5f), pivot = new Vector2(0.5f, 0.5f);
+        public Vector2 anchorMin, anchorMax;
         public Vector2 sizeDelta = new Vector2(100, 100);
-        public Vector2 anchoredPosition { get => lp; set => lp = new Vector3(value.x, value.y, lp.z); }
-        public Rect rect => new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y);
+        public Vector2 anchoredPosition { set => lp = new Vector3(value.x, value.y, lp.z); }
     }
 }

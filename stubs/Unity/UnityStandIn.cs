@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): UnityStandIn is the stand-in's own driver, the host's handle.
 //   Reset()                  destroys every scene object, clears registered resources, queued GUI events and input; time to 0.
-//   Step(float dt = 0.02f)   one frame: Time advances (scaled by Time.timeScale); Start for new behaviours;
+//   Step(float dt = 0.02f)   one frame: Time advances; Start for new behaviours;
 //                            FixedUpdate then physics (Physics2D) once per Time.fixedDeltaTime passed; Start again
 //                            for those made meanwhile; Update; coroutines; LateUpdate; OnGUI once per queued event
 //                            (Event.current set) then once with a Repaint event; due Destroy calls. Behaviours are
@@ -50,8 +50,8 @@ namespace UnityEngine
             Resources.registered.Clear(); Resources.blanks.Clear();
             now = unscaled = acc = 0;
             Time.time = Time.unscaledTime = Time.deltaTime = 0;
-            Time.frameCount = 0; Time.timeScale = 1;
-            mouse = Input.held = Input.down = Input.up = false;
+            Time.frameCount = 0;
+            mouse = Input.held = false;
             Input.mousePosition = Vector3.zero; Input.keys.Clear(); Input.pending.Clear();
             Physics2D.Clear();
         }
@@ -59,10 +59,10 @@ namespace UnityEngine
         public static void Step(float dt = 0.02f)
         {
             Time.frameCount++;
-            Time.deltaTime = dt * Time.timeScale;
+            Time.deltaTime = dt;
             now += Time.deltaTime; unscaled += dt;
             Time.time = (float)now; Time.unscaledTime = (float)unscaled;
-            Input.down = mouse && !Input.held; Input.up = !mouse && Input.held; Input.held = mouse;
+            Input.held = mouse;
             Input.keys = Input.pending; Input.pending = new();
             Starts();
             for (acc += Time.deltaTime; acc >= Time.fixedDeltaTime - 1e-6; acc -= Time.fixedDeltaTime)
@@ -71,7 +71,7 @@ namespace UnityEngine
                 Each("FixedUpdate");
                 Physics2D.Simulate(Time.fixedDeltaTime);
             }
-            Time.deltaTime = dt * Time.timeScale;
+            Time.deltaTime = dt;
             Starts();
             Each("Update");
             foreach (var c in routines.ToArray())
