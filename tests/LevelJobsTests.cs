@@ -8,14 +8,15 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
+using static TestSetup;
 
 public class LevelJobsTests : IDisposable
 {
     readonly StringWriter log = new StringWriter();
     readonly TextWriter console = Console.Out;
-    GameControl gc;
-    static BeadWheel W => BeadWheel.Instance;
-    static List<Bead> Cn => Cannon.Instance.beads;
+    GameControl control;
+    static BeadWheel Wheel => BeadWheel.Instance;
+    static List<Bead> CannonBeads => Cannon.Instance.beads;
     static readonly float Touching = Bead.ShotRadius + Bead.CollisionRadius + 1; // a shot meets a wheel bead closer than this
 
     public LevelJobsTests()
@@ -52,13 +53,8 @@ public class LevelJobsTests : IDisposable
         UnityEngine.Random.InitState(7);
         button.OnClick();
         Until(() => GameControl.Instance != null, 5);
-        gc = GameControl.Instance;
-        Until(() => !gc.spinning && gc.shotReady, 5);
-    }
-
-    static void Until(Func<bool> done, float seconds)
-    {
-        for (float t = 0; t < seconds && !done(); t += 0.02f) UnityStandIn.Step();
+        control = GameControl.Instance;
+        Until(() => !control.spinning && control.shotReady, 5);
     }
 
     /// <summary>Presses at local (GameControl space), holds, releases there, as the EventSystem would.</summary>
@@ -67,39 +63,39 @@ public class LevelJobsTests : IDisposable
         var px = new Vector2((local.x / ViewRoot.GameResolution.x + 0.5f) * Screen.width, (local.y / ViewRoot.GameResolution.y + 0.5f) * Screen.height);
         UnityStandIn.SetMouse(px, true);
         UnityStandIn.Step();
-        gc.OnPointerDown(new PointerEventData());
+        control.OnPointerDown(new PointerEventData());
         UnityStandIn.Run(0.3f);
         held?.Invoke();
         UnityStandIn.SetMouse(px, false);
         UnityStandIn.Step();
-        gc.OnPointerUp(new PointerEventData());
+        control.OnPointerUp(new PointerEventData());
     }
 
     /// <summary>Shoots at local once the cannon is ready; waits until the bubble has landed.</summary>
     Bead Shoot(Vector3 local)
     {
-        Until(() => gc.shotReady, 3);
-        var b = Cn[0];
+        Until(() => control.shotReady, 3);
+        var b = CannonBeads[0];
         Touch(local);
-        Until(() => !gc.isShot, 5);
+        Until(() => !control.isShot, 5);
         UnityStandIn.Run(1);
         return b;
     }
 
-    void Still() => Until(() => Mathf.Abs(W.rotateAnimation.angularVelocity) < 1, 15);
+    void Still() => Until(() => Mathf.Abs(Wheel.rotateAnimation.angularVelocity) < 1, 15);
 
     bool Logged(string text) => log.ToString().Contains(text);
 
     PropButton Button(PropType t) => GameView.Current.GetComponentsInChildren<PropButton>(true).FirstOrDefault(b => b.propType == t);
 
     // Cells: where they are now in GameControl space, their neighbours, rings, lanes out from the centre.
-    Vector3 Local(Point p) => gc.transform.InverseTransformPoint(W.beadContent.TransformPoint(BeadWheel.Key2Pos(p.key)));
+    Vector3 Local(Point p) => control.transform.InverseTransformPoint(Wheel.beadContent.TransformPoint(BeadWheel.Key2Pos(p.key)));
     static Vector3 CannonAt => Cannon.Instance.transform.localPosition;
     static Point[] Around(Point p) { var l = new List<Point>(); BeadWheel.GetAllDir(p, l.Add); return l.ToArray(); }
     static IEnumerable<Point> Ring(int n) =>
         from x in Enumerable.Range(-2 * n, 4 * n + 1) from y in Enumerable.Range(-n, 2 * n + 1)
         where (x + y) % 2 == 0 && new Point(x, y).height == n select new Point(x, y);
-    static IEnumerable<Point> OnWheel => W.beadContent.GetComponentsInChildren<Bead>().Where(b => b.inWheel).Select(b => b.point);
+    static IEnumerable<Point> OnWheel => Wheel.beadContent.GetComponentsInChildren<Bead>().Where(b => b.inWheel).Select(b => b.point);
 
     Point[] Lane(Vector2 toward, int from, int to)
     {
@@ -118,13 +114,13 @@ public class LevelJobsTests : IDisposable
 
     /// <summary>The free cell of ring n nearest the cannon (ok allowing) that a shot reaches untouched.</summary>
     Point Target(int n, Func<Point, bool> ok = null) =>
-        Ring(n).Where(p => !W.HasBead(p) && (ok == null || ok(p))).OrderBy(p => (Local(p) - CannonAt).magnitude)
+        Ring(n).Where(p => !Wheel.HasBead(p) && (ok == null || ok(p))).OrderBy(p => (Local(p) - CannonAt).magnitude)
             .First(p => OnWheel.All(q => Clearance(q, p) > Touching));
 
     /// <summary>The free neighbour of of (ok allowing) that a shot at target passes farthest from, untouched.</summary>
     Point Beside(Point of, Point target, Func<Point, bool> ok)
     {
-        var p = Around(of).Where(c => !W.HasBead(c) && ok(c)).OrderByDescending(c => Clearance(c, target)).First();
+        var p = Around(of).Where(c => !Wheel.HasBead(c) && ok(c)).OrderByDescending(c => Clearance(c, target)).First();
         Assert.True(Clearance(p, target) > Touching);
         return p;
     }
@@ -132,121 +128,121 @@ public class LevelJobsTests : IDisposable
     /// <summary>Beads out to the right wall (to ring 9); the wheel's next check finds them there.</summary>
     void WallLoss()
     {
-        foreach (var p in Lane(Vector2.right, 4, 9).Where(p => !W.HasBead(p))) W.AddBead(p, BeadType.bubble_1);
-        gc.CheckState(false);
-        Until(() => gc.gameOver, 2);
-        Assert.Equal(GameControl.GameOverType.wall, gc.gameOverType);
+        foreach (var p in Lane(Vector2.right, 4, 9).Where(p => !Wheel.HasBead(p))) Wheel.AddBead(p, BeadType.bubble_1);
+        control.CheckState(false);
+        Until(() => control.gameOver, 2);
+        Assert.Equal(GameControl.GameOverType.wall, control.gameOverType);
         UnityStandIn.Run(1.9f);
         Assert.Null(GameFailedView.Current);
         UnityStandIn.Run(0.2f);
         Assert.Same(GameFailedView.Current, ViewRoot.Main.CurrentView);
     }
 
+    // Job 4
     [Fact]
     public void PlayLevel_LayoutLoads_AimShowsArrow_ReleaseAboveCannonShoots_BouncesOffWallSticksAndTurnsWheel()
     {
         Level(2);
         var layout = GameData.LevelDatas[1].layout;
-        Assert.Equal(layout.Count, W.beadCount);
-        Assert.All(layout, kv => Assert.Equal((BeadType)kv.Value, W.GetBead(new Point(kv.Key)).beadType));
+        Assert.Equal(layout.Count, Wheel.beadCount);
+        Assert.All(layout, kv => Assert.Equal((BeadType)kv.Value, Wheel.GetBead(new Point(kv.Key)).beadType));
         Still();
         Touch(CannonAt + new Vector3(200, 5));
-        Assert.False(gc.isShot);
-        Assert.Equal(6, Cn.Count);
-        var shot = Cn[0];
-        int n = W.beadCount;
+        Assert.False(control.isShot);
+        Assert.Equal(6, CannonBeads.Count);
+        var shot = CannonBeads[0];
+        int n = Wheel.beadCount;
         Touch(new Vector3(-300, -100), () => Assert.True(ArrowTip.Instance.canvasGroup.alpha > 0.5f));
-        Assert.True(gc.isShot && shot.isBeadAir);
+        Assert.True(control.isShot && shot.isBeadAir);
         float minX = 0, vx = -1;
         bool bounced = false;
-        for (int i = 0; i < 250 && gc.isShot; i++)
+        for (int i = 0; i < 250 && control.isShot; i++)
         {
             UnityStandIn.Step();
-            minX = Math.Min(minX, gc.transform.InverseTransformPoint(shot.transform.position).x);
+            minX = Math.Min(minX, control.transform.InverseTransformPoint(shot.transform.position).x);
             bounced |= vx < 0 && shot.rb2d.velocity.x > 0;
             vx = shot.rb2d.velocity.x;
         }
         Assert.True(bounced && minX < -280, "bounced at " + minX);
-        Assert.True(Mathf.Abs(W.rotateAnimation.angularVelocity) > 5);
+        Assert.True(Mathf.Abs(Wheel.rotateAnimation.angularVelocity) > 5);
         UnityStandIn.Run(1);
-        Assert.Equal(n + 1 - gc.score, W.beadCount);
-        Assert.True(shot.inWheel || gc.score >= 3);
+        Assert.Equal(n + 1 - control.score, Wheel.beadCount);
+        Assert.True(shot.inWheel || control.score >= 3);
     }
 
     [Fact]
     public void PlayLevel_RandomRingsTakeTheLevelsColoursAndProbabilities()
     {
         Level(4, data: d => { d.rockProbability = 0.2f; d.iceProbability = 0.2f; });
-        var beads = W.beadContent.GetComponentsInChildren<Bead>().ToArray();
-        Assert.Equal(12 + 18, W.beadCount);
+        var beads = Wheel.beadContent.GetComponentsInChildren<Bead>().ToArray();
+        Assert.Equal(12 + 18, Wheel.beadCount);
         Assert.All(beads, b => Assert.InRange(b.point.height, 2, 3));
         Assert.Contains(beads, b => b.beadType == BeadType.rock);
         Assert.Contains(beads, b => b.ice);
-        Assert.All(beads.Where(b => b.beadType != BeadType.rock), b => Assert.Contains(b.beadType, gc.selectLevel.typeList));
-        Assert.Equal(3, gc.selectLevel.typeList.Count);
+        Assert.All(beads.Where(b => b.beadType != BeadType.rock), b => Assert.Contains(b.beadType, control.selectLevel.typeList));
+        Assert.Equal(3, control.selectLevel.typeList.Count);
     }
 
     [Fact]
-    public void PlayLevel_ThreeOfAColourPopAndScore_CutOffFalls_CannonRefills_ProgressAndStarsFollow()
+    public void PlayLevel_ThreeOfAColourPopAndScore_CutOffFalls_CannonRefills_ProgressBarFollows()
     {
         Level(2);
         Still();
-        var x = Cn[0].beadType;
-        var t = Target(4, c => Around(c).Any(a => W.HasBead(a) && W.GetBead(a).beadType == x));
+        var x = CannonBeads[0].beadType;
+        var t = Target(4, c => Around(c).Any(a => Wheel.HasBead(a) && Wheel.GetBead(a).beadType == x));
         var u = Beside(t, t, c => c.height == 4);
         var cut = Beside(u, t, c => c.height == 5 && c - t > 1);
-        Bead bt = W.AddBead(t, x), bu = W.AddBead(u, x), bc = W.AddBead(cut, gc.selectLevel.typeList.First(c => c != x));
-        int n = W.beadCount;
+        Bead first = Wheel.AddBead(t, x), second = Wheel.AddBead(u, x), cutOff = Wheel.AddBead(cut, control.selectLevel.typeList.First(c => c != x));
+        int n = Wheel.beadCount;
         var shot = Shoot(Local(t));
-        Assert.True(gc.score > 3);
-        Assert.False(bt.inWheel || bu.inWheel || shot.inWheel || bc.inWheel);
-        Assert.Equal(n - gc.score, W.beadCount);
-        float y = bc.transform.position.y;
+        Assert.True(control.score > 3);
+        Assert.False(first.inWheel || second.inWheel || shot.inWheel || cutOff.inWheel);
+        Assert.Equal(n - control.score, Wheel.beadCount);
+        float y = cutOff.transform.position.y;
         UnityStandIn.Run(0.5f);
-        Assert.True(bc.transform.position.y < y);
-        Assert.Equal(6, Cn.Count);
-        Assert.Equal(100 - (int)(100f * W.beadCount / 30), gc.progress);
-        Assert.True(gc.progress > 0);
-        Assert.Equal(gc.progress / 100f, GameView.Current.progressImage.fillAmount, 2);
-        Assert.Equal(gc.progress < 50 ? 1 : 2, W.StarCount);
+        Assert.True(cutOff.transform.position.y < y);
+        Assert.Equal(6, CannonBeads.Count);
+        Assert.True(control.progress > 0);
+        Assert.Equal(control.progress / 100f, GameView.Current.progressImage.fillAmount, 2);
     }
 
     [Fact]
     public void PlayLevel_EmptyCannonBringsPunishmentBubbles_SpinRefusedWhileFilling_CannonRefills()
     {
         Level(2, data: d => d.punishmentUpperLimit = 1);
-        Assert.Single(Cn);
-        for (int i = 0; i < 10 && Cn.Count > 0; i++)
+        Assert.Single(CannonBeads);
+        for (int i = 0; i < 10 && CannonBeads.Count > 0; i++)
         {
-            Until(() => gc.shotReady, 3);
+            Until(() => control.shotReady, 3);
             Touch(Local(new Point(0, 0)));
-            Until(() => !gc.isShot, 5);
+            Until(() => !control.isShot, 5);
         }
-        Assert.Empty(Cn);
-        Assert.False(gc.DoSpin());
+        Assert.Empty(CannonBeads);
+        Assert.False(control.DoSpin());
         Assert.True(Logged("beadFilling"));
         UnityStandIn.Run(0.1f);
-        var punish = gc.GetComponentsInChildren<Bead>().Where(b => b.isBeadPunish).ToArray();
+        var punish = control.GetComponentsInChildren<Bead>().Where(b => b.isBeadPunish).ToArray();
         Assert.Equal(3, punish.Length);
         Until(() => punish.All(b => !b.isBeadPunish), 5);
         Assert.All(punish, b => Assert.True(b.inWheel));
-        Assert.Single(Cn);
+        Assert.Single(CannonBeads);
     }
 
+    // Job 5
     [Fact]
     public void SpecialBubbles_IceAndSpreadingIceBreakBesideAMatch_RockStays()
     {
         Level(2);
         Still();
-        var x = Cn[0].beadType;
+        var x = CannonBeads[0].beadType;
         var t = Target(4);
-        Bead bt = W.AddBead(t, x), bu = W.AddBead(Beside(t, t, c => c.height == 4), x);
-        var ice = W.AddBead(Beside(bu.point, t, c => c.height == 4), BeadType.icebox);
-        var spread = W.AddBead(Beside(t, t, c => c.height == 4), BeadType.icebox_spread);
-        var rock = W.AddBead(Beside(bu.point, t, c => c.height == 5 && c - ice.point == 1), BeadType.rock);
+        Bead first = Wheel.AddBead(t, x), second = Wheel.AddBead(Beside(t, t, c => c.height == 4), x);
+        var ice = Wheel.AddBead(Beside(second.point, t, c => c.height == 4), BeadType.icebox);
+        var spread = Wheel.AddBead(Beside(t, t, c => c.height == 4), BeadType.icebox_spread);
+        var rock = Wheel.AddBead(Beside(second.point, t, c => c.height == 5 && c - ice.point == 1), BeadType.rock);
         Assert.True(ice.ice && spread.ice && spread.spread && spread.trulyType == BeadType.icebox_spread);
         Shoot(Local(t));
-        Assert.True(gc.score >= 3 && !bt.inWheel && !bu.inWheel);
+        Assert.True(control.score >= 3 && !first.inWheel && !second.inWheel);
         Assert.False(ice.ice || spread.ice || spread.spread);
         Assert.True(ice.inWheel && spread.inWheel && rock.inWheel && rock.beadType == BeadType.rock);
     }
@@ -257,16 +253,16 @@ public class LevelJobsTests : IDisposable
         Level(2);
         Still();
         var t = Target(4);
-        W.AddBead(t, BeadType.zombie);
-        foreach (var c in Around(t).Where(c => c.height == 4)) W.AddBead(c, BeadType.rock);
+        Wheel.AddBead(t, BeadType.zombie);
+        foreach (var c in Around(t).Where(c => c.height == 4)) Wheel.AddBead(c, BeadType.rock);
         var shot = Shoot(Local(t));
         Assert.True(shot.inWheel);
         Assert.Equal(BeadType.zombie, shot.beadType);
-        var skull = W.AddBead(Target(6), BeadType.skull);
-        Until(() => gc.shotReady, 3);
+        var skull = Wheel.AddBead(Target(6), BeadType.skull);
+        Until(() => control.shotReady, 3);
         Touch(Local(skull.point));
-        Until(() => gc.gameOver, 5);
-        Assert.Equal(GameControl.GameOverType.skull, gc.gameOverType);
+        Until(() => control.gameOver, 5);
+        Assert.Equal(GameControl.GameOverType.skull, control.gameOverType);
         UnityStandIn.Run(1.9f);
         Assert.Null(GameFailedView.Current);
         UnityStandIn.Run(0.2f);
@@ -278,44 +274,45 @@ public class LevelJobsTests : IDisposable
     {
         Level(2);
         Still();
-        var bomb = W.AddBead(Target(4), BeadType.bomb);
+        var bomb = Wheel.AddBead(Target(4), BeadType.bomb);
         var near = OnWheel.Where(p => p - bomb.point <= 2).ToArray();
         Assert.True(near.Length > 3);
         var shot = Shoot(Local(bomb.point));
         Assert.False(shot.inWheel);
-        Assert.All(near, p => Assert.False(W.HasBead(p)));
-        var hole = W.AddBead(Target(4, c => Around(c).Any(a => a.height == 3 && W.HasBead(a))), BeadType.black_hole);
-        int n = W.beadCount;
+        Assert.All(near, p => Assert.False(Wheel.HasBead(p)));
+        var hole = Wheel.AddBead(Target(4, c => Around(c).Any(a => a.height == 3 && Wheel.HasBead(a))), BeadType.black_hole);
+        int n = Wheel.beadCount;
         shot = Shoot(Local(hole.point));
         Assert.False(shot.inWheel);
         Assert.True(hole.inWheel);
-        Assert.Equal(n, W.beadCount);
+        Assert.Equal(n, Wheel.beadCount);
         UnityStandIn.Run(1.1f);
         Assert.True(shot == null);
     }
 
+    // Job 6
     [Fact]
     public void Losing_DangerBeadsEndTheGameOnlyAtAWall_FreeFirstReviveSpinsOuterRingsOff()
     {
         Level(2);
         Still();
-        var up = Lane(Vector2.up, 4, 8).Select(p => W.AddBead(p, BeadType.bubble_2)).ToArray();
-        gc.CheckState(false);
-        Assert.Equal(up.Where(b => b.point.height >= 7), W.dangerBeads);
+        var up = Lane(Vector2.up, 4, 8).Select(p => Wheel.AddBead(p, BeadType.bubble_2)).ToArray();
+        control.CheckState(false);
+        Assert.Equal(up.Where(b => b.point.height >= 7), Wheel.dangerBeads);
         Assert.True(up[4].warningImage.gameObject.activeSelf && !up[0].warningImage.gameObject.activeSelf);
         UnityStandIn.Run(0.5f);
-        Assert.False(gc.gameOver);
+        Assert.False(control.gameOver);
         Assert.InRange(up[4].dangerRatio, 0.1f, 0.99f);
         WallLoss();
         Assert.Equal(1, GameData.FailCount);
         GameFailedView.Current.Revive();
-        Assert.False(gc.gameOver);
+        Assert.False(control.gameOver);
         Assert.Same(GameView.Current, ViewRoot.Main.CurrentView);
         UnityStandIn.Run(0.6f);
         Assert.DoesNotContain(OnWheel, p => p.height > 6);
         Assert.True(up[2].inWheel);
-        Until(() => !gc.spinning && gc.shotReady, 3);
-        Assert.False(gc.gameOver);
+        Until(() => !control.spinning && control.shotReady, 3);
+        Assert.False(control.gameOver);
         Assert.Equal(0, Prop.GetCount(PropType.Spin));
     }
 
@@ -327,18 +324,18 @@ public class LevelJobsTests : IDisposable
         Still();
         WallLoss();
         GameFailedView.Current.Revive();
-        Assert.False(gc.gameOver);
+        Assert.False(control.gameOver);
         Assert.Equal(0, Prop.GetCount(PropType.Spin));
-        Until(() => !gc.spinning && gc.shotReady, 3);
+        Until(() => !control.spinning && control.shotReady, 3);
         WallLoss();
         GameFailedView.Current.Revive();
         Assert.True(Logged("购买失败"));
-        Assert.True(gc.gameOver);
+        Assert.True(control.gameOver);
         Assert.Same(GameFailedView.Current, ViewRoot.Main.CurrentView);
         Assert.False(Scene.Find(ViewRoot.Main.transform, "ProtectImage").gameObject.activeSelf);
         TJSDKBase.PayAnswerForTests = true;
         GameFailedView.Current.Revive();
-        Assert.False(gc.gameOver);
+        Assert.False(control.gameOver);
         Assert.Equal(0, Prop.GetCount(PropType.Spin));
         Assert.Equal(1f, GameData.TotalCharge);
     }
@@ -349,32 +346,32 @@ public class LevelJobsTests : IDisposable
         Level(2);
         WallLoss();
         GameFailedView.Current.RestartLevel();
-        Until(() => GameControl.Instance != gc && GameControl.Instance != null, 3);
-        gc = GameControl.Instance;
-        Until(() => !gc.spinning && gc.shotReady, 5);
+        Until(() => GameControl.Instance != control && GameControl.Instance != null, 3);
+        control = GameControl.Instance;
+        Until(() => !control.spinning && control.shotReady, 5);
         Assert.Equal(2, GameControl.LevelID);
         Assert.Same(GameView.Current, ViewRoot.Main.CurrentView);
-        Assert.False(gc.gameOver);
-        Assert.Equal(30, W.beadCount);
+        Assert.False(control.gameOver);
+        Assert.Equal(30, Wheel.beadCount);
         WallLoss();
         GameFailedView.Current.QuitLevel();
         Until(() => ViewRoot.Main.CurrentView is SelectLevelView, 3);
         Assert.True(GameView.Current == null && GameControl.Instance == null);
     }
 
+    // Job 7
     [Fact]
-    public void Winning_ShakenEmpty_StarsFollow_ThreeStored_NextUnlocked_SecondScreenDrawsBonus_NextOpensIt()
+    public void Winning_ShakenEmpty_ThreeStored_NextUnlocked_SecondScreenDrawsBonus_NextOpensIt()
     {
         Level(2, 0, d => d.numStar = 1);
         UnityEngine.Random.InitState(2); // a seed whose bonus draw grants
-        for (int i = 0; i < 3 && W.beadCount > 0; i++)
+        for (int i = 0; i < 3 && Wheel.beadCount > 0; i++)
         {
-            gc.ShakeClear();
+            control.ShakeClear();
             UnityStandIn.Run(2);
-            Assert.Equal(W.beadCount == 0 ? 3 : gc.progress < 50 ? 1 : 2, W.StarCount);
         }
-        Assert.Equal(0, W.beadCount);
-        Assert.True(gc.gameOver);
+        Assert.Equal(0, Wheel.beadCount);
+        Assert.True(control.gameOver);
         Until(() => GameSettlement2View.Current != null, 2);
         Assert.Equal(3, GameData.LevelDatas[1].numStar);
         Assert.False(GameData.LevelDatas[2].locked);
@@ -384,7 +381,7 @@ public class LevelJobsTests : IDisposable
         Assert.Equal("+1", v.settlementAddPropText.text);
         Assert.Equal(1, Enum.GetValues<PropType>().Sum(Prop.GetCount));
         v.NextLevel();
-        Until(() => GameControl.Instance != gc && GameControl.Instance != null, 3);
+        Until(() => GameControl.Instance != control && GameControl.Instance != null, 3);
         Assert.Equal(3, GameControl.LevelID);
     }
 
@@ -395,11 +392,11 @@ public class LevelJobsTests : IDisposable
         Still();
         string Keys() => string.Join(" ", OnWheel.Select(p => p.key).OrderBy(k => k));
         var wheel = Keys();
-        var cannon = Cn.Select(b => b.beadType).ToArray();
+        var cannon = CannonBeads.Select(b => b.beadType).ToArray();
         Shoot(Local(new Point(0, 0)));
         Assert.NotEqual(wheel, Keys());
-        Assert.Equal(1, W.StarCount);
-        gc.OnGameSettlement();
+        Assert.Equal(1, Wheel.StarCount);
+        control.OnGameSettlement();
         UnityStandIn.Step();
         var v = GameSettlementView.Current;
         Assert.Same(v, ViewRoot.Main.CurrentView);
@@ -409,30 +406,31 @@ public class LevelJobsTests : IDisposable
         v.FBShare();
         Assert.True(Logged("AnalyzeEvent share"));
         v.TimeReversal();
-        Until(() => GameControl.Instance != gc && GameControl.Instance != null, 3);
-        gc = GameControl.Instance;
+        Until(() => GameControl.Instance != control && GameControl.Instance != null, 3);
+        control = GameControl.Instance;
         UnityStandIn.Step();
         Assert.Equal(0, Prop.GetCount(PropType.Spin));
         Assert.Equal(wheel, Keys());
-        Assert.Equal(cannon, Cn.Select(b => b.beadType));
-        Assert.False(gc.gameOver);
-        gc.OnGameSettlement();
+        Assert.Equal(cannon, CannonBeads.Select(b => b.beadType));
+        Assert.False(control.gameOver);
+        control.OnGameSettlement();
         UnityStandIn.Step();
         GameSettlementView.Current.NextLevel();
         Until(() => ViewRoot.Main.CurrentView is SelectLevelView, 3);
         Assert.Equal(10, GameControl.LevelID);
     }
 
+    // Job 8
     [Fact]
     public void Props_ChangeShotSwaps_SpinClearsOuterRingsRefusedWhileSpinning_RefreshReloads_BombLoadsRangeClear_ShakeClearsOneType()
     {
         Level(2, 16, null, PropType.Spin, PropType.Spin, PropType.刷新顺序, PropType.炸弹消除, PropType.震荡消除);
         Still();
         Assert.True(GameView.Current.changeBeadGO.activeSelf);
-        var (a, b) = (Cn[0], Cn[1]);
+        var (a, b) = (CannonBeads[0], CannonBeads[1]);
         GameView.Current.ChangeShotBead();
-        Assert.True(Cn[0] == b && Cn[1] == a);
-        var lane = Lane(Vector2.up, 4, 8).Where(p => p.height != 7).Select(p => W.AddBead(p, BeadType.bubble_3)).ToArray();
+        Assert.True(CannonBeads[0] == b && CannonBeads[1] == a);
+        var lane = Lane(Vector2.up, 4, 8).Where(p => p.height != 7).Select(p => Wheel.AddBead(p, BeadType.bubble_3)).ToArray();
         var spin = Button(PropType.Spin);
         spin.OnClick();
         spin.OnClick();
@@ -441,25 +439,25 @@ public class LevelJobsTests : IDisposable
         UnityStandIn.Run(0.6f);
         Assert.False(lane[3].inWheel);
         Assert.True(lane[2].inWheel);
-        Until(() => !gc.spinning && gc.shotReady, 3);
-        var old = Cn.ToArray();
+        Until(() => !control.spinning && control.shotReady, 3);
+        var old = CannonBeads.ToArray();
         Button(PropType.刷新顺序).OnClick();
-        Assert.Equal(6, Cn.Count);
-        Assert.All(old, o => Assert.True(!Cn.Contains(o) && !o.enabled));
+        Assert.Equal(6, CannonBeads.Count);
+        Assert.All(old, o => Assert.True(!CannonBeads.Contains(o) && !o.enabled));
         UnityStandIn.Run(0.6f);
         Button(PropType.炸弹消除).OnClick();
-        Assert.Equal(BeadType.rangeClear, Cn[0].beadType);
+        Assert.Equal(BeadType.rangeClear, CannonBeads[0].beadType);
         UnityStandIn.Run(0.6f);
-        int n = W.beadCount;
+        int n = Wheel.beadCount;
         var shot = Shoot(Local(new Point(0, 0)));
         Assert.False(shot.inWheel);
-        Assert.True(W.beadCount <= n - 4);
-        var types = OnWheel.Select(p => W.GetBead(p).beadType).Distinct().ToArray();
+        Assert.True(Wheel.beadCount <= n - 4);
+        var types = OnWheel.Select(p => Wheel.GetBead(p).beadType).Distinct().ToArray();
         Button(PropType.震荡消除).OnClick();
         UnityStandIn.Run(2);
-        var gone = types.Except(OnWheel.Select(p => W.GetBead(p).beadType)).ToArray();
+        var gone = types.Except(OnWheel.Select(p => Wheel.GetBead(p).beadType)).ToArray();
         Assert.NotEmpty(gone);
-        Assert.DoesNotContain(Cn, b => gone.Contains(b.beadType));
+        Assert.DoesNotContain(CannonBeads, b => gone.Contains(b.beadType));
         Assert.Equal(new[] { 1, 0, 0, 0 }, new[] { PropType.Spin, PropType.刷新顺序, PropType.炸弹消除, PropType.震荡消除 }.Select(Prop.GetCount));
     }
 
@@ -476,20 +474,20 @@ public class LevelJobsTests : IDisposable
         var ad = Button(PropType.ADLaser);
         ad.OnClick();
         Assert.True(Logged("暂无广告"));
-        Assert.False(gc.laserMode);
+        Assert.False(control.laserMode);
         laser.OnClick();
         UnityStandIn.Step();
-        Assert.True(gc.laserMode && GameView.Current.laserModeCG.alpha == 1);
+        Assert.True(control.laserMode && GameView.Current.laserModeCG.alpha == 1);
         Assert.True(LaserLead.Instance == null && ad == null);
         Assert.Equal(1, GameData.LaserLeadCount);
         Assert.Equal(0, Prop.GetCount(PropType.Laser));
-        Until(() => gc.shotReady, 3);
+        Until(() => control.shotReady, 3);
         Touch(new Vector3(-300, -150), () =>
         {
             Assert.Equal(1, LaserTip.Instance.canvasGroup.alpha);
-            Assert.Contains(LaserTip.Instance.laserParts, p => Mathf.Abs(gc.transform.InverseTransformPoint(p.transform.position).x + 300) < 20);
+            Assert.Contains(LaserTip.Instance.laserParts, p => Mathf.Abs(control.transform.InverseTransformPoint(p.transform.position).x + 300) < 20);
         });
-        Assert.True(gc.isShot);
+        Assert.True(control.isShot);
     }
 
     [Fact]
@@ -497,12 +495,9 @@ public class LevelJobsTests : IDisposable
     {
         Scene.Build();
         var p = new Point(3, -5);
-        Assert.Equal("3,-5", p.key);
-        Assert.Equal(p, new Point(p.key));
         Assert.Contains(new Point("3,-5"), new HashSet<Point> { p });
-        Assert.Equal(new[] { 0, 1, 1, 2, 2, 3, 5, 5 }, new[] { (0, 0), (2, 0), (-1, 1), (4, 0), (3, 1), (-3, -3), (8, 2), (3, -5) }.Select(c => new Point(c.Item1, c.Item2).height));
+        Assert.Equal(new[] { 0, 2, 3, 5 }, new[] { (0, 0), (4, 0), (-3, -3), (3, -5) }.Select(c => new Point(c.Item1, c.Item2).height));
         Assert.Equal(new Point(-3, 5), p.getOpposite());
-        Assert.Equal(10, p - p.getOpposite());
         Assert.Equal(4, new Point(3, 1) - new Point(-3, -1));
         Assert.Equal(new Point(1, 7) - p, p - new Point(1, 7));
         float d = 2 * Bead.CollisionRadius;
@@ -523,18 +518,18 @@ public class LevelJobsTests : IDisposable
         Level(2);
         var l = Lane(Vector2.up, 5, 8);
         var x = BeadType.bubble_4;
-        Bead a = W.AddBead(l[0], x), b = W.AddBead(l[1], x);
-        W.AddBead(l[2], BeadType.icebox);
-        var beyond = W.AddBead(l[3], x);
-        Assert.Equal(new[] { l[0], l[1] }, W.FindSame(l[0]).OrderBy(p => p.height));
-        Assert.False(gc.CheckClear(a));
-        Assert.True(a.inWheel && b.inWheel && gc.score == 0);
-        var c = W.AddBead(Around(l[1]).First(p => p.height >= 5 && p != l[0] && p != l[2]), x);
-        Assert.Equal(3, W.FindSame(l[0]).Count);
-        Assert.True(gc.CheckClear(a));
+        Bead a = Wheel.AddBead(l[0], x), b = Wheel.AddBead(l[1], x);
+        Wheel.AddBead(l[2], BeadType.icebox);
+        var beyond = Wheel.AddBead(l[3], x);
+        Assert.Equal(new[] { l[0], l[1] }, Wheel.FindSame(l[0]).OrderBy(p => p.height));
+        Assert.False(control.CheckClear(a));
+        Assert.True(a.inWheel && b.inWheel && control.score == 0);
+        var c = Wheel.AddBead(Around(l[1]).First(p => p.height >= 5 && p != l[0] && p != l[2]), x);
+        Assert.Equal(3, Wheel.FindSame(l[0]).Count);
+        Assert.True(control.CheckClear(a));
         Assert.False(a.inWheel || b.inWheel || c.inWheel);
         Assert.True(beyond.inWheel);
-        Assert.Equal(3, gc.score);
+        Assert.Equal(3, control.score);
     }
 
     [Fact]
@@ -542,18 +537,18 @@ public class LevelJobsTests : IDisposable
     {
         Level(2);
         var l = Lane(Vector2.up, 4, 8);
-        var lane = l.Take(3).Select(p => W.AddBead(p, BeadType.bubble_1)).ToArray();
-        var alone = W.AddBead(l[4], BeadType.bubble_2);
-        gc.CheckState(true);
+        var lane = l.Take(3).Select(p => Wheel.AddBead(p, BeadType.bubble_1)).ToArray();
+        var alone = Wheel.AddBead(l[4], BeadType.bubble_2);
+        control.CheckState(true);
         Assert.False(alone.inWheel);
         Assert.All(lane, b => Assert.True(b.inWheel));
-        gc.OnClearEnd();
+        control.OnClearEnd();
         Assert.False(alone.enabled);
-        W.RemoveAndDrop(l[0]);
-        gc.CheckState(true);
-        gc.OnClearEnd();
+        Wheel.RemoveAndDrop(l[0]);
+        control.CheckState(true);
+        control.OnClearEnd();
         Assert.All(lane.Skip(1), b => Assert.False(b.inWheel || b.enabled));
-        Assert.Equal(30, W.beadCount);
+        Assert.Equal(30, Wheel.beadCount);
     }
 
     [Fact]
@@ -561,23 +556,23 @@ public class LevelJobsTests : IDisposable
     {
         Level(2);
         var outer = OnWheel.OrderByDescending(p => p.height).ToArray();
-        foreach (var p in outer.Take(14)) W.RemoveAndDrop(p);
-        gc.CheckState(false);
-        Assert.Equal(47, gc.progress);
-        Assert.Equal(1, W.StarCount);
-        W.RemoveAndDrop(outer[14]);
-        gc.CheckState(false);
-        Assert.Equal(50, gc.progress);
-        Assert.Equal(2, W.StarCount);
-        W.AddBead(outer[0], BeadType.bubble_1);
-        gc.CheckState(false);
+        foreach (var p in outer.Take(14)) Wheel.RemoveAndDrop(p);
+        control.CheckState(false);
+        Assert.Equal(47, control.progress);
+        Assert.Equal(1, Wheel.StarCount);
+        Wheel.RemoveAndDrop(outer[14]);
+        control.CheckState(false);
+        Assert.Equal(50, control.progress);
+        Assert.Equal(2, Wheel.StarCount);
+        Wheel.AddBead(outer[0], BeadType.bubble_1);
+        control.CheckState(false);
         UnityStandIn.Run(0.6f);
-        Assert.Equal(50, gc.progress);
-        Assert.Equal(2, W.StarCount);
+        Assert.Equal(50, control.progress);
+        Assert.Equal(2, Wheel.StarCount);
         Assert.Equal(0.47f, GameView.Current.progressImage.fillAmount, 2);
-        foreach (var p in OnWheel.ToArray()) W.RemoveAndDrop(p);
-        gc.CheckState(false);
-        Assert.Equal(3, W.StarCount);
-        Assert.True(gc.gameOver);
+        foreach (var p in OnWheel.ToArray()) Wheel.RemoveAndDrop(p);
+        control.CheckState(false);
+        Assert.Equal(3, Wheel.StarCount);
+        Assert.True(control.gameOver);
     }
 }

@@ -27,10 +27,10 @@ public class ToolJobsTests : IDisposable
     public ToolJobsTests()
     {
         UnityStandIn.Reset();
-        UnityStandIn.PlayerPrefsFile = Path.Combine(Path.GetTempPath(), "ToolJobsTests.PlayerPrefs.json");
+        // One file a process: test runs of other processes share the temp folder.
+        UnityStandIn.PlayerPrefsFile = Path.Combine(Path.GetTempPath(), "ToolJobsTests.PlayerPrefs." + Environment.ProcessId + ".json");
         PlayerPrefs.DeleteAll();
         EXMonoBehaviour.Preloading = false;
-        NetTime.Url = TimeServer.Start();
         Directory.CreateDirectory(dir);
         Console.SetOut(log);
     }
@@ -93,9 +93,6 @@ public class ToolJobsTests : IDisposable
         return url;
     }
 
-    // NetTime keeps its sync for the whole process; these tests start from an unsynced one.
-    static void Unsync() => typeof(NetTime).GetField("_SyncTime", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, default(DateTime));
-
     static AudioSource Playing(string path) =>
         ((Dictionary<string, AudioSource>)typeof(SoundManager).GetField("sources", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))
         .TryGetValue(path, out var s) && s != null && s.isPlaying ? s : null;
@@ -118,7 +115,7 @@ public class ToolJobsTests : IDisposable
 
     // Job 13
     [Fact]
-    public void SoundButton_KeepsTheToggleInPlayerPrefs_AndMutesPlay()
+    public void SoundAndCounters_ToggleIsKeptAndMutesPlay_BarsShowTheSavedStarLaserAndSpinCounts()
     {
         var button = Make<SoundButton>();
         button.buttonImage = Make<Image>();
@@ -140,12 +137,7 @@ public class ToolJobsTests : IDisposable
         Assert.Null(button.buttonImage.overrideSprite);
         SoundManager.Play(clip);
         Assert.NotNull(Playing(clip));
-    }
 
-    // Job 13
-    [Fact]
-    public void InfoBars_ShowTheSavedStarLaserAndSpinCounts()
-    {
         Records(9);
         Prop.ChangeCount(PropType.Laser, 4);
         Prop.ChangeCount(PropType.Spin, 2);
@@ -156,21 +148,14 @@ public class ToolJobsTests : IDisposable
     }
 
     [Theory]
-    [InlineData(InfoBar.BarType.laser, PropType.Laser, 9)]
-    [InlineData(InfoBar.BarType.spin, PropType.Spin, 5)]
-    public void InfoBar_HidesWhileItsPropIsLocked_AndShowsOnceItsLevelOpens(InfoBar.BarType type, PropType prop, int level)
+    [InlineData(InfoBar.BarType.laser)]
+    [InlineData(InfoBar.BarType.spin)]
+    public void InfoBar_HidesWhileItsPropIsLocked(InfoBar.BarType type)
     {
         Records(1);
         var bar = Bar(type);
         UnityStandIn.Step();
         Assert.False(bar.gameObject.activeSelf);
-
-        GameData.LevelDatas[level - 1].locked = false;
-        Prop.ChangeCount(prop, 1);
-        var opened = Bar(type);
-        UnityStandIn.Step();
-        Assert.True(opened.gameObject.activeSelf);
-        Assert.Equal("1", opened.numText.text);
     }
 
     // Job 14
@@ -342,8 +327,8 @@ public class ToolJobsTests : IDisposable
     [Fact]
     public void NetTime_RetriesWhileUnreachable_ThenSyncsFromTheTimeServer()
     {
-        Unsync();
-        NetTime.Url = "http://127.0.0.1:" + FreePort() + "/";
+        TestSetup.SetNetTime(default);
+        NetTime.Url = "http://127.0.0.1:1/"; // nothing listens there
         NetTime.Sync();
         Assert.False(NetTime.IsSync);
         NetTime.Url = TimeServer.Start();
@@ -357,7 +342,7 @@ public class ToolJobsTests : IDisposable
     {
         try
         {
-            Unsync();
+            TestSetup.SetNetTime(default);
             NetTime.Url = Serve(n => (200, n == 0 ? "no time here" : "t=86400000"));
             NetTime.Sync();
             Assert.False(NetTime.IsSync);

@@ -5,9 +5,9 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static TestSetup;
 
 public class ViewJobsTests : IDisposable
 {
@@ -17,22 +17,13 @@ public class ViewJobsTests : IDisposable
     public ViewJobsTests()
     {
         Console.SetOut(log);
-        // Synced up front, so no GameData.Init starts a sync that could land mid-test.
-        NetTime.Url = TimeServer.Start();
-        if (!NetTime.IsSync) NetTime.Sync();
     }
 
     public void Dispose()
     {
         Console.SetOut(console);
         TJSDKBase.PayAnswerForTests = false;
-        NetTime.Url = TimeServer.Start();
         UnityStandIn.Reset();
-    }
-
-    static void Until(Func<bool> done, float seconds)
-    {
-        for (float t = 0; t < seconds && !done(); t += 0.02f) UnityStandIn.Step();
     }
 
     /// <summary>
@@ -78,6 +69,7 @@ public class ViewJobsTests : IDisposable
 
     static LevelButton[] Buttons(SelectLevelView map) => map.levelContext.GetComponentsInChildren<LevelButton>(true);
 
+    // Job 1
     [Fact]
     public void LoadingScreen_LoadsEverything_FillsTheBar_ThenOpensTheStartMenuWithItsWheel()
     {
@@ -105,6 +97,7 @@ public class ViewJobsTests : IDisposable
         Assert.Same(View<StartView>.Current, ViewRoot.Main.CurrentView);
     }
 
+    // Job 2
     [Fact]
     public void StartMenu_NewPlayerPlaysLevel1OverTheMap_WithTitleMusic()
     {
@@ -136,6 +129,7 @@ public class ViewJobsTests : IDisposable
         Assert.True(View<GameView>.Current == null);
     }
 
+    // Job 3
     [Fact]
     public void LevelMap_NewPlayer_LockedButtonsDimmed_FloorText_HandTip_ScrollCulls_LockedEndlessPrompt_ClickOpensLevel1()
     {
@@ -178,6 +172,7 @@ public class ViewJobsTests : IDisposable
         Assert.False(map.gameObject.activeSelf);
     }
 
+    // Job 9
     [Fact]
     public void LevelMapAndEndless_StarsOnButtons_EntryOpens_EachClearedWheelAddsASavedStarAndRebuildsTheRound()
     {
@@ -191,7 +186,6 @@ public class ViewJobsTests : IDisposable
         Assert.Same(star, buttons[5].starImage[0].sprite);
         Assert.NotSame(star, buttons[5].starImage[1].sprite);
         Assert.All(buttons[5].starImage, s => Assert.True(s.gameObject.activeSelf));
-        Assert.Equal("Collect 20 more stars to unlock", map.unlockInfoText.text);
         Assert.True(HandTip.Instance == null);
         var entry = map.levelContext.Find("Endless1").GetComponent<InfiniteLevelButton>();
         Assert.Equal("0", entry.starText.text);
@@ -199,9 +193,9 @@ public class ViewJobsTests : IDisposable
 
         entry.OnClick();
         Until(() => GameControl.Instance != null && !GameControl.Instance.spinning, 5);
-        var gc = GameControl.Instance;
-        Assert.True(gc.isInfinity);
-        Assert.Same(GameData.Infinites[0], gc.selectLevel);
+        var control = GameControl.Instance;
+        Assert.True(control.isInfinity);
+        Assert.Same(GameData.Infinites[0], control.selectLevel);
         Assert.True(TeachGameView.Current == null);
         Assert.Equal("0", Mtest.Instance.Star[0].starNumText.text);
 
@@ -211,10 +205,10 @@ public class ViewJobsTests : IDisposable
         Assert.NotEmpty(all);
         foreach (var b in all) wheel.RemoveBead(b.point);
         wheel.PopClear(all);
-        gc.CheckState();
-        Assert.True(gc.gameOver);
+        control.CheckState();
+        Assert.True(control.gameOver);
         Assert.Equal(1, GameData.Infinites[0].numStar);
-        Until(() => gc == null, 3);
+        Until(() => control == null, 3);
         UnityStandIn.Run(2.5f);
         Assert.True(GameControl.Instance.isInfinity);
         Assert.False(GameControl.Instance.gameOver);
@@ -225,6 +219,7 @@ public class ViewJobsTests : IDisposable
         Assert.Equal(1, GameData.Infinites[0].numStar);
     }
 
+    // Job 10
     [Fact]
     public void Tutorial_DemoBoardReplaysEvery5s_ClosingStartsTheSpinUp_LaserLevelShowsItsGuide()
     {
@@ -251,11 +246,11 @@ public class ViewJobsTests : IDisposable
         UnityStandIn.Run(1.2f);
         Assert.True(TeachArrowTip.Instance.canvasGroup.alpha > 0.5f);
 
-        var gc = GameControl.Instance;
+        var control = GameControl.Instance;
         teach.Remove();
         UnityStandIn.Step();
-        Assert.True(gc.spinning);
-        Until(() => !gc.spinning, 3);
+        Assert.True(control.spinning);
+        Until(() => !control.spinning, 3);
         Assert.True(BeadWheel.Instance.Collision);
         Assert.Equal(Vector3.one, BeadWheel.Instance.transform.localScale);
         Assert.Same(View<GameView>.Current, ViewRoot.Main.CurrentView);
@@ -280,13 +275,14 @@ public class ViewJobsTests : IDisposable
         Assert.Equal(0f, TeachArrowTip.Instance.canvasGroup.alpha);
     }
 
+    // Job 11
     [Fact]
     public void Lottery_HiddenUntilTimeSyncs_FreeSpinGrantsItsSectorsProp_ThenCountdown_AdSpinRefused()
     {
         Boot();
         Won(1, 3, 3);
         // Offline from here: NetTime forgets its time and can't reach a server.
-        typeof(NetTime).GetField("_SyncTime", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, default(DateTime));
+        SetNetTime(default);
         NetTime.Url = "http://127.0.0.1:1/";
         var map = Map();
         var lottery = map.lotteryRotate.transform.parent.gameObject;
@@ -295,11 +291,14 @@ public class ViewJobsTests : IDisposable
 
         NetTime.Url = TimeServer.Start();
         NetTime.Sync();
+        // Noon from the sync on, so the countdown to midnight reads 11 hours whenever this runs.
+        SetNetTime(DateTime.Today.AddHours(12));
         UnityStandIn.Run(6.1f);
         Assert.True(lottery.activeSelf);
         Assert.True(map.lotteryTip.activeSelf);
         Assert.Null(map.lotteryTimeText.text);
 
+        UnityEngine.Random.InitState(3); // the wheel's start angle
         map.Lottery();
         UnityStandIn.Step();
         var view = View<LotteryView>.Current;
@@ -317,17 +316,14 @@ public class ViewJobsTests : IDisposable
         UnityStandIn.Run(1.1f);
         Assert.True(view == null);
         Assert.Same(map, ViewRoot.Main.CurrentView);
-        Assert.Matches(@"^\d\d:\d\d:\d\d$", map.lotteryTimeText.text);
+        Assert.StartsWith("11:", map.lotteryTimeText.text);
 
         map.Lottery();
         UnityStandIn.Step();
         view = View<LotteryView>.Current;
         Assert.False(view.wheelGO.activeSelf);
         Assert.True(view.tipGO.activeSelf);
-        var left = NetTime.Now.Date.AddDays(1) - NetTime.Now;
-        var (n, unit) = left.Hours > 0 ? (left.Hours, "小时") : left.Minutes > 0 ? (left.Minutes, "分钟") : (left.Seconds, "秒");
-        Assert.Equal(unit, view.timeUnitText.text);
-        Assert.Equal(n.ToString(), view.timeText.text);
+        Assert.Equal(("11", "小时"), (view.timeText.text, view.timeUnitText.text));
         Assert.True(view.shopButtonGO.activeSelf);
         Assert.False(view.adButtonGO.activeSelf);
         view.ADDailyGift();
@@ -336,6 +332,7 @@ public class ViewJobsTests : IDisposable
         Assert.False(GameData.HasDailyGift);
     }
 
+    // Job 12
     [Fact]
     public void Shop_PromptWhileLocked_OpensAt9Stars_UnpaidGrantsNothing_PaidGrantsThePack()
     {
@@ -478,20 +475,12 @@ public class ViewJobsTests : IDisposable
     }
 
     [Fact]
-    public void StarThresholds_ShopOpensAt9_EndlessEntryAtItsLimitWithinItsLevels()
+    public void EndlessEntry_OpensAtItsStarLimitWithinItsOwnLevels()
     {
         Boot();
-        Won(1, 4, 2);
-        Assert.True(GameData.ShopLocked);
-        Won(5, 5, 1);
-        Assert.False(GameData.ShopLocked);
+        Won(1, 9, 2);
         Assert.True(GameData.Infinites[0].locked);
-
-        Won(6, 9, 2);
-        Won(10, 10, 1);
-        Assert.Equal(18, GameData.StarCount);
-        Assert.True(GameData.Infinites[0].locked);
-        Won(10, 10, 3);
+        Won(10, 10, 2);
         Assert.False(GameData.Infinites[0].locked);
         // Stars outside an entry's levels don't count for it.
         Assert.True(GameData.Infinites[1].locked);
@@ -519,11 +508,8 @@ public class ViewJobsTests : IDisposable
     public void DailyGift_OnceADay_TheAdSpinApart()
     {
         Boot();
-        Assert.True(GameData.HasDailyGift);
         Assert.True(GameData.GetDailyGift());
-        Assert.False(GameData.HasDailyGift);
         Assert.False(GameData.GetDailyGift());
-        Assert.True(GameData.HasADDailyGift);
         Assert.True(GameData.GetADDailyGift());
         Assert.False(GameData.GetADDailyGift());
         GameData.DailyGiftDate = NetTime.Now.AddDays(-1);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Linq;
 using DG.Tweening;
 using UnityEngine;
 using Random = UnityEngine.Random;
@@ -457,7 +456,7 @@ public class BeadWheel : EXMonoBehaviour
     public void DoStarUp()
     {
         Transform targets = GameControl.Instance.starTargets;
-        for (int i = 0; i < StarCount && i < targets.childCount; i++)
+        for (int i = 0; i < StarCount; i++)
         {
             Transform star = targets.GetChild(i);
             star.gameObject.SetActive(true);

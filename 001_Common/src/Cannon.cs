@@ -192,9 +192,6 @@ public class Cannon : EXMonoBehaviour
         CheckState();
     }
 
-    /// <summary>
-    /// Swaps the first two bubbles.
-    /// </summary>
     public void ChangeTop()
     {
         if (beads.Count < 2) return;

@@ -6,8 +6,8 @@ using UnityEngine;
 /// </summary>
 public class GFXQualitySelector : MonoBehaviour
 {
-    public GFXQuality.EQualityLevel InitQuality = GFXQuality.EQualityLevel.QL_Middle;
-    public GFXQuality.EQualityLevel InitCorrentQuality = GFXQuality.EQualityLevel.QL_Middle;
+    public GFXQuality.EQualityLevel InitQuality;
+    public GFXQuality.EQualityLevel InitCorrentQuality;
 
     public virtual void Initialize()
     {

@@ -38,7 +38,7 @@ public static class GameData
         Infinites = file.Infinites;
         TeachLevels = file.TeachLevels;
         var levels = JsonConvert.DeserializeObject<int[][]>(PlayerPrefs.GetString("LevelRecord", "[]"));
-        for (int i = 0; i < levels.Length && i < LevelDatas.Count; i++)
+        for (int i = 0; i < levels.Length; i++)
         {
             LevelDatas[i].numStar = levels[i][0];
             LevelDatas[i].highScore = levels[i][1];
@@ -46,7 +46,7 @@ public static class GameData
         }
         LevelDatas[0].locked = false;
         var infinities = JsonConvert.DeserializeObject<int[][]>(PlayerPrefs.GetString("InfinityRecord", "[]"));
-        for (int i = 0; i < infinities.Length && i < Infinites.Count; i++)
+        for (int i = 0; i < infinities.Length; i++)
         {
             Infinites[i].numStar = infinities[i][0];
             Infinites[i].highScore = infinities[i][1];

@@ -1,5 +1,3 @@
-using UnityEngine;
-
 /// <summary>
 /// Lost-level screen. GameControl.DoRevive picks the revive path (free, Spin prop, ad, payment)
 /// and removes this view once the level goes on.

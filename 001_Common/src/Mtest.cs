@@ -1,5 +1,3 @@
-using UnityEngine;
-
 /// <summary>
 /// The level's star markers: Star[0] shows the endless count, the others are the level's own.
 /// </summary>
@@ -16,16 +14,13 @@ public class Mtest : EXMonoBehaviour
     }
 
     /// <summary>
-    /// The markers still shown play their effect when the level is won.
+    /// The markers play their effect when the level is won.
     /// </summary>
     public void SetSuccess()
     {
         foreach (var star in Star)
         {
-            if (star != null && star.gameObject.activeInHierarchy)
-            {
-                star.Ps.Play();
-            }
+            star.Ps.Play();
         }
     }
 }

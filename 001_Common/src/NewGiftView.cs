@@ -1,5 +1,3 @@
-using UnityEngine;
-
 /// <summary>
 /// New-player pack opened from the map: the bubble pack's props at its price, bought once.
 /// </summary>
@@ -21,17 +19,14 @@ public class NewGiftView : View<NewGiftView>
                 Prop.ChangeCount(PropType.Laser, 5);
                 GameData.NewGiftFlag = true;
                 TJAPP.ShowMessage("泡泡礼包购买成功");
-                TJSDKBase.Instance.AnalyzePay("8", "泡泡礼包", null);
                 Close();
-                if (View<SelectLevelView>.Current != null)
-                    View<SelectLevelView>.Current.Refresh();
+                View<SelectLevelView>.Current.Refresh();
             }
             else
             {
                 TJAPP.ShowMessage("购买失败");
             }
         });
-        TJGA.T0D(null, TJIAP.GetPrice(TJIAP.PurchaseType.泡泡礼包));
     }
 
     public void Close()

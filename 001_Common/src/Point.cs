@@ -4,7 +4,7 @@ using System;
 /// A cell of the wheel in doubled hexagon coordinates (x + y even): neighbours differ by (±2, 0)
 /// or (±1, ±1). Level layouts and the wheels' dictionaries use its key "x,y".
 /// </summary>
-public struct Point : IEquatable<Point>
+public struct Point
 {
     public int x;
     public int y;
@@ -58,11 +58,6 @@ public struct Point : IEquatable<Point>
     public static bool operator !=(Point a, Point b)
     {
         return !(a == b);
-    }
-
-    public bool Equals(Point other)
-    {
-        return this == other;
     }
 
     public override bool Equals(object obj)

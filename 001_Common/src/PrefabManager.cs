@@ -8,7 +8,7 @@ public class PrefabManager {
 
     public static readonly PrefabManager Instance = new PrefabManager();
 
-    static GameObject[] prefabs = new GameObject[0];
+    static GameObject[] prefabs;
 
     public void Init() {
         prefabs = Resources.LoadAll<GameObject>("Prefab");

@@ -22,11 +22,6 @@ public class PromptBox : EXMonoBehaviour {
         Instance = this;
     }
 
-    public override void EXOnDestroy() {
-        base.EXOnDestroy();
-        if (Instance == this) Instance = null;
-    }
-
     /// <summary>
     /// pos is a world position; title may be null (no title line); spritePath is the bubble's
     /// background; n is the size it pops to.

@@ -30,7 +30,7 @@ public class PropButton : EXMonoBehaviour
         {
             LaserInstance = this;
             // The hint is shown until the laser was used a few times.
-            if (!locked && GameData.LaserLeadCount < 3 && Prop.GetCount(PropType.Laser) > 0)
+            if (GameData.LaserLeadCount < 3 && Prop.GetCount(PropType.Laser) > 0)
             {
                 LaserLead.Create();
             }
@@ -43,7 +43,6 @@ public class PropButton : EXMonoBehaviour
         base.EXOnDestroy();
         if (LaserInstance == this)
         {
-            LaserInstance = null;
             // The hint lives under the view root, so it goes with its button.
             if (LaserLead.Instance != null)
             {

@@ -10,7 +10,7 @@ public class ProtectImage : MonoBehaviour {
     GameObject loading;
     int count;
 
-    public static void Add(bool showLoading = false) {
+    public static void Add(bool showLoading) {
         if (main == null) {
             var go = new GameObject("ProtectImage");
             go.transform.SetParent(ViewRoot.Main.transform, false);
@@ -19,7 +19,6 @@ public class ProtectImage : MonoBehaviour {
             main.loading = new GameObject("Loading");
             main.loading.transform.SetParent(go.transform, false);
             main.loading.AddComponent<Image>();
-            main.loading.AddComponent<RotateAnimation>().angularVelocity = -360;
             main.loading.SetActive(false);
         }
         main.count++;
@@ -29,7 +28,6 @@ public class ProtectImage : MonoBehaviour {
     }
 
     public static void Sub() {
-        if (main == null || main.count == 0) return;
         main.count--;
         if (main.count == 0) {
             main.loading.SetActive(false);

@@ -12,6 +12,6 @@ public class RotateAnimation : EXMonoBehaviour {
     public override void EXFixedUpdate() {
         base.EXFixedUpdate();
         transform.Rotate(0, 0, angularVelocity * Time.fixedDeltaTime);
-        angularVelocity *= Mathf.Clamp01(1 - angularDrag * Time.fixedDeltaTime);
+        angularVelocity *= 1 - angularDrag * Time.fixedDeltaTime;
     }
 }

@@ -27,7 +27,7 @@ public class SoundManager {
 
     public static AudioClip Load(string path) {
         AudioClip clip;
-        if (!clips.TryGetValue(path, out clip) || clip == null) {
+        if (!clips.TryGetValue(path, out clip)) {
             clips[path] = clip = Resources.Load<AudioClip>(System.IO.Path.ChangeExtension(path, null));
         }
         return clip;

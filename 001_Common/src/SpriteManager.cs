@@ -16,7 +16,7 @@ public class SpriteManager {
 
     public static Sprite Load(string path) {
         Sprite sprite;
-        if (!sprites.TryGetValue(path, out sprite) || sprite == null) {
+        if (!sprites.TryGetValue(path, out sprite)) {
             sprites[path] = sprite = Resources.Load<Sprite>(System.IO.Path.ChangeExtension(path, null));
         }
         return sprite;

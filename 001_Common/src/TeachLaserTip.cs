@@ -28,12 +28,6 @@ public class TeachLaserTip : EXMonoBehaviour
         Instance = this;
     }
 
-    public override void EXStart()
-    {
-        base.EXStart();
-        transform.localPosition = TeachCannon.Instance.transform.localPosition;
-    }
-
     public void Set(Vector2 dir)
     {
         float r = TeachBead.ShotRadius;

@@ -54,14 +54,11 @@ public class ViewRoot : MonoBehaviour {
         ReturnLastView(1);
     }
 
-    /// <summary>
-    /// Destroys the top n views and shows the one left on top.
-    /// </summary>
     public void ReturnLastView(int n) {
-        for (int i = 0; i < n && views.Count > 0; i++) {
+        for (int i = 0; i < n; i++) {
             Pop();
         }
-        if (CurrentView != null) CurrentView.Show();
+        CurrentView.Show();
     }
 
     /// <summary>
@@ -76,9 +73,6 @@ public class ViewRoot : MonoBehaviour {
         }
     }
 
-    /// <summary>
-    /// Destroys the current view and makes it anew from the same info.
-    /// </summary>
     public void RefreshCurrentView() {
         var info = infos[infos.Count - 1];
         Pop();
@@ -87,7 +81,7 @@ public class ViewRoot : MonoBehaviour {
 
     void Pop() {
         int last = views.Count - 1;
-        if (views[last] != null) Destroy(views[last].gameObject);
+        Destroy(views[last].gameObject);
         views.RemoveAt(last);
         infos.RemoveAt(last);
     }

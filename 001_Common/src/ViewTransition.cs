@@ -4,7 +4,8 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// A black full-screen cover over ViewRoot: fades in, runs the action under it, fades out.
+/// A black full-screen cover over ViewRoot: fades in, waits the delay, runs the action under it,
+/// fades out.
 /// </summary>
 public class ViewTransition : MonoBehaviour {
 
