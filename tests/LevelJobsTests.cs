@@ -132,6 +132,11 @@ public class LevelJobsTests : IDisposable
         control.CheckState(false);
         Until(() => control.gameOver, 2);
         Assert.Equal(GameControl.GameOverType.wall, control.gameOverType);
+        FailedViewOpensAfterTwoSeconds();
+    }
+
+    static void FailedViewOpensAfterTwoSeconds()
+    {
         UnityStandIn.Run(1.9f);
         Assert.Null(GameFailedView.Current);
         UnityStandIn.Run(0.2f);
@@ -263,10 +268,7 @@ public class LevelJobsTests : IDisposable
         Touch(Local(skull.point));
         Until(() => control.gameOver, 5);
         Assert.Equal(GameControl.GameOverType.skull, control.gameOverType);
-        UnityStandIn.Run(1.9f);
-        Assert.Null(GameFailedView.Current);
-        UnityStandIn.Run(0.2f);
-        Assert.Same(GameFailedView.Current, ViewRoot.Main.CurrentView);
+        FailedViewOpensAfterTwoSeconds();
     }
 
     [Fact]
