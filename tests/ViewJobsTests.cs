@@ -305,7 +305,8 @@ public class ViewJobsTests : IDisposable
         Assert.True(view.wheelGO.activeSelf);
         Assert.False(view.tipGO.activeSelf);
         view.LuckDraw();
-        Assert.True(view.luckWheel.angularVelocity <= -1500);
+        // Range(-1500, -2500) draws in (-2500, -1500]; this seed's draw is not the bound.
+        Assert.InRange(view.luckWheel.angularVelocity, -2499, -1501);
         Until(() => view.luckWheel.angularVelocity == 0, 30);
         var props = new[] { PropType.炸弹消除, PropType.刷新顺序, PropType.炸弹消除, PropType.Laser, PropType.刷新顺序, PropType.炸弹消除, PropType.刷新顺序, PropType.Laser };
         var won = props[(int)(view.luckWheel.transform.eulerAngles.z / 45)];

@@ -190,7 +190,8 @@ namespace UnityEngine
         static System.Random rng = new System.Random();
         public static void InitState(int seed) => rng = new System.Random(seed);
         public static float value => (float)rng.NextDouble();
-        public static int Range(int min, int max) => max <= min ? min : rng.Next(min, max);
+        // Bounds may come in either order: min is inclusive, max exclusive, as in Unity.
+        public static int Range(int min, int max) => max == min ? min : max > min ? rng.Next(min, max) : min - rng.Next(min - max);
         public static float Range(float min, float max) => min + (max - min) * value;
         public static Vector2 insideUnitCircle
         {
