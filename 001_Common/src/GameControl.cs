@@ -872,6 +872,7 @@ public class GameControl : EXMonoBehaviour, IPointerDownHandler, IPointerUpHandl
             if (!free)
             {
                 Prop.ChangeCount(PropType.Spin, -1);
+                foreach (var b in GameView.Current.GetComponentsInChildren<PropButton>()) b.Refresh();
                 TJGA.T0H("end_sr",PropType.Spin, -1, LevelID);
                 TJSDKBase.Instance.AnalyzeEvent("CJXZ_1", null);
                 TJSDKBase.Instance.AnalyzeEvent("restart_zq_CJXZ", null);
@@ -1118,6 +1119,8 @@ public class GameControl : EXMonoBehaviour, IPointerDownHandler, IPointerUpHandl
     public void RestartLevel() {
         ViewTransition.Cover(() =>
         {
+            // Negative again, so an endless round restarts in endless mode (see EXAwake).
+            if (isInfinity) LevelID = -LevelID;
             ViewRoot.Main.ReturnTo(View<GameView>.Info);
             ViewRoot.Main.RefreshCurrentView();
         },0);

@@ -54,23 +54,22 @@ public class ViewRoot : MonoBehaviour {
         ReturnLastView(1);
     }
 
+    /// <summary>
+    /// Goes back n views. A view that IntoView left (hidden) is built again from its info, so its
+    /// EXStart runs; one that OpenView only covered is shown again as it was.
+    /// </summary>
     public void ReturnLastView(int n) {
         for (int i = 0; i < n; i++) {
             Pop();
         }
-        CurrentView.Show();
+        if (!CurrentView.gameObject.activeSelf) RefreshCurrentView();
     }
 
     /// <summary>
-    /// Goes back to the latest view opened from info; goes into it when it is not open.
+    /// Goes back to the latest view opened from info.
     /// </summary>
     public void ReturnTo(ViewInfo info) {
-        int i = infos.LastIndexOf(info);
-        if (i < 0) {
-            IntoView(info);
-        } else {
-            ReturnLastView(views.Count - 1 - i);
-        }
+        ReturnLastView(views.Count - 1 - infos.LastIndexOf(info));
     }
 
     public void RefreshCurrentView() {
