@@ -62,18 +62,6 @@ public class Cannon : EXMonoBehaviour
     public void CheckState()
     {
         ready = false;
-        // Colours that left the wheel are swapped for ones it still holds.
-        if (BeadWheel.Instance.existNormalTypes.Count > 0)
-        {
-            foreach (Bead b in beads)
-            {
-                if (b.beadType != BeadType.rangeClear && !BeadWheel.Instance.existNormalTypes.Contains(b.beadType))
-                {
-                    b.beadType = BeadWheel.Instance.RandomExistNormalTypes;
-                    b.Refresh();
-                }
-            }
-        }
         if (beads.Count > 0)
         {
             if (posCoroutine != null)

@@ -16,7 +16,7 @@ public class FileBrowser
     string[] folders;
     string[] files;
     string[] names;
-    int selected = -1;
+    int selected;
     Vector2 scroll;
 
     public FileBrowser(Rect rect, string title, Action<string> callback)
@@ -30,6 +30,7 @@ public class FileBrowser
     void Open(string path)
     {
         current = path;
+        selected = -1;
         folders = Directory.GetDirectories(path);
         files = Directory.GetFiles(path);
         names = new string[folders.Length + files.Length];
@@ -55,7 +56,11 @@ public class FileBrowser
         if (GUILayout.Button("..") && Directory.GetParent(current) != null)
             Open(Directory.GetParent(current).FullName);
         scroll = GUILayout.BeginScrollView(scroll);
-        selected = GUILayoutx.SelectionList(selected, names, OnDoubleClick);
+        // A double click that opened a folder keeps Open's cleared selection.
+        string[] listed = names;
+        int clicked = GUILayoutx.SelectionList(selected, names, OnDoubleClick);
+        if (names == listed)
+            selected = clicked;
         GUILayout.EndScrollView();
         GUILayout.EndArea();
     }

@@ -96,7 +96,7 @@ public static class GameData
     /// </summary>
     public static bool IsLevelLocked(int n)
     {
-        return n < 1 || n > LevelDatas.Count || LevelDatas[n - 1].locked;
+        return LevelDatas[n - 1].locked;
     }
 
     /// <summary>

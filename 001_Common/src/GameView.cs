@@ -1,7 +1,6 @@
 using BelviNia.TJAndroid;
 using DG.Tweening;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 

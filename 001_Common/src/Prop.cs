@@ -20,16 +20,22 @@ public static class Prop
     /// </summary>
     public static bool IsLocked(PropType type)
     {
-        int level = type switch
+        switch (type)
         {
-            PropType.Spin => 5,
-            PropType.刷新顺序 => 7,
-            PropType.Laser or PropType.ADLaser => 9,
-            PropType.炸弹消除 => 12,
-            PropType.震荡消除 => 15,
-            _ => 0,
-        };
-        return level > 0 && GameData.IsLevelLocked(level);
+            case PropType.Spin:
+                return GameData.IsLevelLocked(5);
+            case PropType.刷新顺序:
+                return GameData.IsLevelLocked(7);
+            case PropType.Laser:
+            case PropType.ADLaser:
+                return GameData.IsLevelLocked(9);
+            case PropType.炸弹消除:
+                return GameData.IsLevelLocked(12);
+            case PropType.震荡消除:
+                return GameData.IsLevelLocked(15);
+            default:
+                return false;
+        }
     }
 
     public static string NormalIconPath(PropType type)

@@ -1,5 +1,5 @@
 // Stand-in for the network time server NetTime asks: a tiny HTTP server on 127.0.0.1 (a free
-// port) answering every request with "0=<milliseconds since 1970 UTC>". Point NetTime.Url at Url.
+// port) answering every request with "0=<milliseconds since 1970 UTC>". Start returns its address.
 using System;
 using System.Net;
 using System.Net.Sockets;
@@ -9,8 +9,7 @@ using System.Threading;
 public static class TimeServer
 {
     static TcpListener listener;
-
-    public static string Url { get; private set; }
+    static string url;
 
     public static string Start()
     {
@@ -18,11 +17,11 @@ public static class TimeServer
         {
             listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            Url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
+            url = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
             var l = listener;
             new Thread(() => Serve(l)) { IsBackground = true }.Start();
         }
-        return Url;
+        return url;
     }
 
     public static void Stop()

@@ -38,16 +38,14 @@ namespace UnityEngine
         public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
         public void StopAllCoroutines() { foreach (var c in UnityStandIn.routines) if (c.owner == this) c.done = true; }
 
-        // Awake once when first active in the hierarchy; OnEnable/OnDisable when (enabled && active) changes.
+        // Awake once when first active in the hierarchy; on while enabled and active.
         internal void Refresh()
         {
             if (dead || !go.live) return;
             if (!awoken && gameObject.activeInHierarchy) { awoken = true; Send("Awake"); if (dead) return; }
-            bool act = gameObject.activeInHierarchy, want = act && enabled;
+            bool act = gameObject.activeInHierarchy;
             if (!act) StopAllCoroutines();
-            if (want == on) return;
-            on = want;
-            Send(want ? "OnEnable" : "OnDisable");
+            on = act && enabled;
         }
 
         static readonly Dictionary<(Type, string), MethodInfo> msgs = new();

@@ -37,7 +37,7 @@ namespace UnityEngine
             return Live(c);
         }
 
-        // Clone: build the tree (not live), copy fields re-pointing inner references, place it, then go live (Awake/OnEnable).
+        // Clone: build the tree (not live), copy fields re-pointing inner references, place it, then go live (Awake).
         static T Clone<T>(T original, Transform parent, bool stays, bool keepWorld, bool defer = false) where T : Object
         {
             if (original is null) throw new ArgumentException("The Object you want to instantiate is null.");
@@ -164,6 +164,8 @@ namespace UnityEngine
             comps[0] = t; o.dead = true;
             if (live) UnityStandIn.all.Add(t);
         }
+
+        public static GameObject Find(string name) => UnityStandIn.gos.FirstOrDefault(g => !g.dead && g.activeInHierarchy && g.name == name);
 
         public Transform transform => (Transform)comps[0];
         public GameObject gameObject => this;

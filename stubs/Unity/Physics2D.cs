@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): plain 2D physics. Bodies move by velocity and gravity in fixed
 // steps; circle/box colliders (boxes axis-aligned in world space) report new overlaps through
-// OnCollisionEnter2D / OnTriggerEnter2D between layers the collision matrix lets meet; a moving circle body
+// OnCollisionEnter2D between layers the collision matrix lets meet; a moving circle body
 // bounces off a static box; Raycast finds the nearest circle or box by layer mask.
 using System;
 using System.Collections.Generic;
@@ -19,7 +19,6 @@ namespace UnityEngine
 
     public class Collider2D : Behaviour
     {
-        public bool isTrigger;
         public Vector2 offset;
         public Rigidbody2D attachedRigidbody
         {
@@ -125,9 +124,8 @@ namespace UnityEngine
                     Shape a = s[i], b = s[j];
                     if (GetIgnoreLayerCollision(a.c.gameObject.layer, b.c.gameObject.layer)) continue;
                     if (a.body is null && b.body is null || ReferenceEquals(a.body, b.body)) continue;
-                    bool trig = a.c.isTrigger || b.c.isTrigger;
                     if (!Overlap(a, b)) continue;
-                    if (!trig) Bounce(a, b);
+                    Bounce(a, b);
                     var key = (Math.Min(a.c.id, b.c.id), Math.Max(a.c.id, b.c.id));
                     now.Add(key);
                     if (!contacts.Contains(key)) enter.Add((a.c, b.c));
@@ -135,8 +133,7 @@ namespace UnityEngine
             contacts = now;
             foreach (var (a, b) in enter)
             {
-                if (a.isTrigger || b.isTrigger) { Tell(a, "OnTriggerEnter2D", b); Tell(b, "OnTriggerEnter2D", a); }
-                else { Tell(a, "OnCollisionEnter2D", new Collision2D(b)); Tell(b, "OnCollisionEnter2D", new Collision2D(a)); }
+                Tell(a, "OnCollisionEnter2D", new Collision2D(b)); Tell(b, "OnCollisionEnter2D", new Collision2D(a));
             }
         }
 

@@ -2,7 +2,7 @@
 //   Reset()                  destroys every scene object, clears registered resources, queued GUI events and input; time to 0.
 //   Step(float dt = 0.02f)   one frame: Time advances; Start for new behaviours;
 //                            FixedUpdate then physics (Physics2D) once per Time.fixedDeltaTime passed; Start again
-//                            for those made meanwhile; Update; coroutines; LateUpdate; OnGUI once per queued event
+//                            for those made meanwhile; Update; coroutines; OnGUI once per queued event
 //                            (Event.current set) then once with a Repaint event; due Destroy calls. Behaviours are
 //                            stepped in creation order over a snapshot; an exception in a message is logged and the step goes on.
 //   Run(float seconds)       Steps 0.02 s frames until that much unscaled time has passed.
@@ -81,7 +81,6 @@ namespace UnityEngine
                     else c.Advance();
                 }
             routines.RemoveAll(c => c.done);
-            Each("LateUpdate");
             var events = guiEvents.Append(new Event { type = EventType.Repaint }).ToArray();
             guiEvents.Clear();
             foreach (var e in events)
@@ -149,24 +148,17 @@ namespace UnityEngine
             if (o is Transform) { Debug.LogError("Destroying the transform component is not permitted. Destroy the GameObject instead."); return; }
             if (o is Component c)
             {
-                if (c is MonoBehaviour m) { Off(m); if (m.awoken) m.Send("OnDestroy"); }
+                if (c is MonoBehaviour m) { m.on = false; if (m.awoken) m.Send("OnDestroy"); }
                 c.dead = true; c.go.comps.Remove(c);
                 return;
             }
             if (!(o is GameObject g)) { o.dead = true; return; }
             var tree = g.Tree().ToList();
-            foreach (var x in tree) foreach (var m in x.comps.OfType<MonoBehaviour>().ToArray()) Off(m);
+            foreach (var x in tree) foreach (var m in x.comps.OfType<MonoBehaviour>()) m.on = false;
             foreach (var x in tree) foreach (var m in x.comps.OfType<MonoBehaviour>().ToArray()) if (m.awoken && !m.dead) m.Send("OnDestroy");
             foreach (var x in tree) { foreach (var k in x.comps) k.dead = true; x.dead = true; }
             g.transform.p?.kids.Remove(g.transform);
             g.transform.p = null;
-        }
-
-        static void Off(MonoBehaviour m)
-        {
-            if (!m.on) return;
-            m.on = false;
-            m.Send("OnDisable");
         }
     }
 }
