@@ -186,6 +186,11 @@ public class LevelJobsTests : IDisposable
         Assert.Contains(beads, b => b.ice);
         Assert.All(beads.Where(b => b.beadType != BeadType.rock), b => Assert.Contains(b.beadType, control.selectLevel.typeList));
         Assert.Equal(3, control.selectLevel.typeList.Count);
+        // Each special bubble is dealt from the level that teaches it (GameControl.CheckTeaching) on.
+        foreach (var (from, p) in new (int, Func<LevelData, float>)[] { (53, d => d.skullProbability), (93, d => d.spreadingIceProbability),
+            (153, d => d.zombieProbability), (233, d => d.bombProbability), (333, d => d.blackHoleProbability), (483, d => d.snowballProbability),
+            (683, d => d.gearProbability), (933, d => d.meteorProbability) })
+            Assert.Equal(GameData.LevelDatas.Select((d, i) => i + 1 >= from), GameData.LevelDatas.Select(d => p(d) > 0));
     }
 
     [Fact]

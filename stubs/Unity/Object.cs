@@ -59,7 +59,7 @@ namespace UnityEngine
             var root = res as GameObject ?? (res as Component)?.gameObject;
             if (root is null || UnityStandIn.building > 0) return res;
             var tree = root.Tree().ToList();
-            foreach (var g in tree) { g.live = true; UnityStandIn.gos.Add(g); UnityStandIn.all.AddRange(g.comps); }
+            foreach (var g in tree) { g.live = true; UnityStandIn.gos.Add(g); g.comps.ForEach(UnityStandIn.Track); }
             foreach (var g in tree) g.RefreshSelf();
             return res;
         }
@@ -147,7 +147,7 @@ namespace UnityEngine
         public GameObject() : this("New Game Object") { }
         public GameObject(string name, params Type[] components) : this(name, UnityStandIn.building == 0)
         {
-            if (live) { UnityStandIn.gos.Add(this); UnityStandIn.all.Add(transform); }
+            if (live) UnityStandIn.gos.Add(this);
             foreach (var t in components) AddComponent(t);
         }
         internal GameObject(string name, bool live)
@@ -162,7 +162,6 @@ namespace UnityEngine
             foreach (var k in t.kids) k.p = t;
             if (!(t.p is null)) t.p.kids[t.p.kids.IndexOf(o)] = t;
             comps[0] = t; o.dead = true;
-            if (live) UnityStandIn.all.Add(t);
         }
 
         public Transform transform => (Transform)comps[0];
@@ -189,7 +188,7 @@ namespace UnityEngine
             if (type == typeof(RectTransform) && !(transform is RectTransform)) { ReplaceTransform(new RectTransform()); return transform; }
             var c = (Component)Activator.CreateInstance(type, true);
             c.go = this; comps.Add(c);
-            if (live) { UnityStandIn.all.Add(c); (c as MonoBehaviour)?.Refresh(); }
+            if (live) { UnityStandIn.Track(c); (c as MonoBehaviour)?.Refresh(); }
             return c;
         }
 

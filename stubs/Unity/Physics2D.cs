@@ -64,7 +64,7 @@ namespace UnityEngine
 
         struct Shape { public Collider2D c; public Rigidbody2D body; public Vector2 o, h; public float r; public bool box; }
 
-        static Shape[] Shapes() => UnityStandIn.all.OfType<Collider2D>().Where(c => !c.dead && c.enabled && c.gameObject.activeInHierarchy).Select(c =>
+        static Shape[] Shapes() => UnityStandIn.bodies.OfType<Collider2D>().Where(c => !c.dead && c.enabled && c.gameObject.activeInHierarchy).Select(c =>
         {
             var s = new Shape { c = c, body = c.attachedRigidbody, o = c.transform.TransformPoint(c.offset) };
             var l = c.transform.lossyScale;
@@ -109,7 +109,7 @@ namespace UnityEngine
 
         internal static void Simulate(float dt)
         {
-            foreach (var b in UnityStandIn.all.OfType<Rigidbody2D>().Where(b => !b.dead && b.gameObject.activeInHierarchy).ToArray())
+            foreach (var b in UnityStandIn.bodies.OfType<Rigidbody2D>().Where(b => !b.dead && b.gameObject.activeInHierarchy).ToArray())
             {
                 b.velocity += gravity * b.gravityScale * dt; b.angularVelocity /= 1 + b.angularDrag * dt;
                 var t = b.transform;

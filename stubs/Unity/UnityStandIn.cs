@@ -32,7 +32,9 @@ namespace UnityEngine
     public static class UnityStandIn
     {
         internal static readonly List<GameObject> gos = new();
-        internal static readonly List<Component> all = new();
+        // What the frames step, kept apart so a frame doesn't walk every component: behaviours, bodies and colliders.
+        internal static readonly List<MonoBehaviour> behaviours = new();
+        internal static readonly List<Component> bodies = new();
         internal static readonly List<Coroutine> routines = new();
         internal static readonly List<(Object, double)> destroyQueue = new();
         internal static double now, unscaled, acc;
@@ -46,7 +48,7 @@ namespace UnityEngine
         {
             for (int k = 0; k < 3 && gos.Any(g => !g.dead); k++)
                 foreach (var g in gos.ToArray()) if (g.transform.p is null || k > 0) DestroyNow(g);
-            gos.Clear(); all.Clear(); routines.Clear(); destroyQueue.Clear(); guiEvents.Clear();
+            gos.Clear(); behaviours.Clear(); bodies.Clear(); routines.Clear(); destroyQueue.Clear(); guiEvents.Clear();
             Resources.registered.Clear(); Resources.blanks.Clear();
             now = unscaled = acc = 0;
             Time.time = Time.unscaledTime = Time.deltaTime = 0;
@@ -93,7 +95,8 @@ namespace UnityEngine
             Event.current = null;
             for (int i = 0; i < destroyQueue.Count; i++)
                 if (destroyQueue[i].Item2 <= now + 1e-6) { var o = destroyQueue[i].Item1; destroyQueue.RemoveAt(i--); DestroyNow(o); }
-            all.RemoveAll(c => c.dead);
+            behaviours.RemoveAll(c => c.dead);
+            bodies.RemoveAll(c => c.dead);
             gos.RemoveAll(g => g.dead);
         }
 
@@ -126,7 +129,13 @@ namespace UnityEngine
             foreach (var b in Behaviours()) if (b.on && !b.dead) b.Send("OnApplicationPause", paused);
         }
 
-        static MonoBehaviour[] Behaviours() => all.OfType<MonoBehaviour>().ToArray();
+        static MonoBehaviour[] Behaviours() => behaviours.ToArray();
+
+        internal static void Track(Component c)
+        {
+            if (c is MonoBehaviour m) behaviours.Add(m);
+            else if (c is Collider2D || c is Rigidbody2D) bodies.Add(c);
+        }
 
         static void Starts()
         {
