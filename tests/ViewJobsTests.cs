@@ -284,6 +284,11 @@ public class ViewJobsTests : IDisposable
         UnityStandIn.Run(1.3f);
         Assert.Equal(1f, TeachLaserTip.Instance.canvasGroup.alpha);
         Assert.Equal(0f, TeachArrowTip.Instance.canvasGroup.alpha);
+        // The demo's shot pops a group of its colour: fewer bubbles than the board's layout when it is replaced.
+        var demo = TeachGameControl.Instance;
+        int held = 0;
+        Until(() => { if (demo == null) return true; held = TeachBeadWheel.Instance.beadCount; return false; }, 5);
+        Assert.True(held < GameData.TeachLevels[4].layout.Count);
         // Boards 10-17 each hold the special bubble they teach (skull, spreading ice, zombie, ... meteor).
         Assert.Equal(new[] { 10, 12, 11, 13, 14, 15, 16, 17 }, GameData.TeachLevels.Skip(9).Select(t => t.layout.Values.Max()));
     }
