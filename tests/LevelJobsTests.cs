@@ -173,6 +173,14 @@ public class LevelJobsTests : IDisposable
         UnityStandIn.Run(1);
         Assert.Equal(n + 1 - control.score, Wheel.beadCount);
         Assert.True(shot.inWheel || control.score >= 3);
+        // One settling past the top wall's line, measured from the wheel (100 above the centre), goes back to the cannon.
+        Wheel.beadContent.rotation = Quaternion.identity;
+        var high = Bead.Create(BeadType.bubble_1);
+        high.point = new Point(0, 16);
+        high.transform.position = Wheel.beadContent.TransformPoint(BeadWheel.Key2Pos("0,16"));
+        n = CannonBeads.Count;
+        control.OnBeadCollideWheel(high, Wheel.beadContent.GetComponentInChildren<Bead>());
+        Assert.Equal(n + 1, CannonBeads.Count);
     }
 
     [Fact]
@@ -321,6 +329,11 @@ public class LevelJobsTests : IDisposable
         Until(() => !control.spinning && control.shotReady, 3);
         Assert.False(control.gameOver);
         Assert.Equal(0, Prop.GetCount(PropType.Spin));
+        // A skull loss counts too: the next revive is not free.
+        control.OnSkullCollider(up[0]);
+        UnityStandIn.Run(2.1f);
+        GameFailedView.Current.Revive();
+        Assert.True(control.gameOver && Logged("购买失败"));
     }
 
     [Fact]
@@ -510,6 +523,9 @@ public class LevelJobsTests : IDisposable
             Assert.Contains(LaserTip.Instance.laserParts, p => Mathf.Abs(control.transform.InverseTransformPoint(p.transform.position).x + 300) < 20);
         });
         Assert.True(control.isShot);
+        // With no wall after the first bounce the guide ends there.
+        foreach (var w in new[] { "top", "right" }) control.transform.Find(w).gameObject.SetActive(false);
+        LaserTip.Instance.Set(new Vector2(-100, 300));
     }
 
     [Fact]

@@ -316,9 +316,9 @@ public class ToolJobsTests : IDisposable
         Assert.Equal(text, AESUtil.Decrypt(AESUtil.Encrypt(text)));
 
         string url = Serve(n => (200, "body " + n));
-        HttpWebResponse answered = null;
-        Assert.Equal("body 0", HttpUtil.Instance.Get(url, r => answered = r));
-        Assert.Equal(HttpStatusCode.OK, answered.StatusCode);
+        HttpStatusCode answered = 0;
+        Assert.Equal("body 0", HttpUtil.Instance.Get(url, r => answered = r.StatusCode));
+        Assert.Equal(HttpStatusCode.OK, answered);
         string client = null, www = null;
         new Common.HttpClient(url, r => client = new StreamReader(r.GetResponseStream()).ReadToEnd(), 5000).Start();
         Until(() => client != null, 5);
@@ -346,18 +346,16 @@ public class ToolJobsTests : IDisposable
     }
 
     [Fact]
-    public void HttpHelpers_OnA404_HttpUtilThrows_TheOthersNeverCallBack()
+    public void HttpHelpers_OnA404_HttpUtilThrows_TheOthersCallBackWithTheStatusOrNull()
     {
-        int served = 0;
-        string url = Serve(n => { served = n + 1; return (404, "missing"); });
-        bool called = false;
-        Assert.Throws<WebException>(() => HttpUtil.Instance.Get(url, r => called = true));
-        new Common.HttpClient(url, r => called = true, 5000).Start();
-        Make<MonoBehaviour>().StartCoroutine(HttpManager.RequestURL(url, w => called = true));
-        Until(() => { UnityStandIn.Step(); return Lines().Any(l => l.StartsWith("[Error] Request URL error : ")); }, 5);
-        Until(() => served == 3, 5);
-        Thread.Sleep(200);
-        Assert.False(called);
+        string url = Serve(n => (404, "missing"));
+        Assert.Throws<WebException>(() => HttpUtil.Instance.Get(url, r => { }));
+        HttpStatusCode client = 0;
+        bool finished = false;
+        new Common.HttpClient(url, r => client = r.StatusCode, 5000).Start();
+        Make<MonoBehaviour>().StartCoroutine(HttpManager.RequestURL(url, w => finished = w == null));
+        Until(() => { UnityStandIn.Step(); return finished && client != 0; }, 5);
+        Assert.Equal((HttpStatusCode.NotFound, true), (client, finished));
         Assert.Contains(Lines(), l => l.StartsWith("[Error] Request URL error : "));
     }
 
@@ -365,8 +363,8 @@ public class ToolJobsTests : IDisposable
     public void HttpUtil_CallsBackButAnswersNull_OnASuccessOtherThanOk()
     {
         string url = Serve(n => (201, "made"));
-        HttpWebResponse answered = null;
-        Assert.Null(HttpUtil.Instance.Get(url, r => answered = r));
-        Assert.Equal(HttpStatusCode.Created, answered.StatusCode);
+        HttpStatusCode answered = 0;
+        Assert.Null(HttpUtil.Instance.Get(url, r => answered = r.StatusCode));
+        Assert.Equal(HttpStatusCode.Created, answered);
     }
 }

@@ -228,6 +228,12 @@ public class ViewJobsTests : IDisposable
         Until(() => GameControl.Instance != control && GameControl.Instance != null, 3);
         Assert.True(GameControl.Instance.isInfinity);
         Assert.Same(GameData.Infinites[0], GameControl.Instance.selectLevel);
+        // Time reversal too goes back into the endless round.
+        control = GameControl.Instance;
+        control.NearGameEnd(new System.Collections.Generic.Dictionary<Point, BeadType>(), BeadType.bubble_1);
+        control.TimeReversal();
+        Until(() => GameControl.Instance != control && GameControl.Instance != null, 3);
+        Assert.True(GameControl.Instance.isInfinity);
     }
 
     // Job 10
@@ -245,6 +251,13 @@ public class ViewJobsTests : IDisposable
         var board = TeachGameControl.Instance;
         Assert.Same(teach.controlContent, board.transform.parent);
         Assert.Equal(GameData.TeachLevels[0].layout.Count, TeachBeadWheel.Instance.beadCount);
+        // A shot straight at the centre leaves the wheel's spin as it was.
+        var shot = TeachBead.Create(BeadType.bubble_1);
+        shot.transform.position = TeachBeadWheel.Instance.transform.position + Vector3.down * 3;
+        shot.lastVelocity = Vector2.up;
+        TeachBeadWheel.Instance.rotateAnimation.angularVelocity = 50;
+        TeachBeadWheel.Instance.ShotAppend(shot);
+        Assert.Equal(50, TeachBeadWheel.Instance.rotateAnimation.angularVelocity);
         int loaded = TeachCannon.Instance.beads.Count;
         UnityStandIn.Run(1.2f);
         Assert.True(TeachArrowTip.Instance.canvasGroup.alpha > 0.5f);

@@ -101,7 +101,7 @@ public class GameControl : EXMonoBehaviour, IPointerDownHandler, IPointerUpHandl
                     TJGA.FinishLevel("level" + LevelID);
                     break;
             }
-            if (GameData.GameFailCount == 1)
+            if (GameData.GameFailCount == 1 && (gameOverType == GameOverType.wall || gameOverType == GameOverType.skull))
                 TJGA.HolaT0O("first_lost");
             GameEnd();
             // gameTime holds the start time set in EXStart, and here it becomes the elapsed
@@ -621,8 +621,9 @@ public class GameControl : EXMonoBehaviour, IPointerDownHandler, IPointerUpHandl
         if (gameOver) return;
         if (spinning) return;
         onPointer = true;
-        // The looping laser hum is created muted and is heard only while the pointer is held.
-        if (laserAS != null) laserAS.volume = SoundManager.SoundValue;
+        // The looping laser hum is created muted and is heard only while the pointer is held in
+        // laser mode.
+        if (laserAS != null && laserMode) laserAS.volume = SoundManager.SoundValue;
         if(PromptBox.Instance != null && PromptBox.Instance.touchClose)
             PromptBox.Instance.DoOut();
     }
@@ -912,6 +913,7 @@ public class GameControl : EXMonoBehaviour, IPointerDownHandler, IPointerUpHandl
             ViewRoot.Main.OpenView(View<GameFailedView>.Info);
         }, 2);
         SoundManager.Play("gong.mp3");
+        GameData.FailCount = GameData.FailCount + 1;
     }
 
     public void OnZombieCollider(Bead b) {
@@ -981,7 +983,7 @@ public class GameControl : EXMonoBehaviour, IPointerDownHandler, IPointerUpHandl
                         BeadWheel.Instance.ShotAppend(collideBead);
                     // A bead that settles outside the rect is taken off the wheel and its type
                     // goes back to cannon slot 0. Match and state checks are skipped for it.
-                    if (!unCollisionRect.Contains(transform.localPosition + (Vector3)collideBead.trulyPos))
+                    if (!unCollisionRect.Contains(BeadWheel.Instance.transform.localPosition + (Vector3)collideBead.trulyPos))
                     {
                         BeadWheel.Instance.RemoveAndDrop(collideBead.point);
                         Cannon.Instance.Load(0, collideBead.beadType);
@@ -1087,6 +1089,7 @@ public class GameControl : EXMonoBehaviour, IPointerDownHandler, IPointerUpHandl
         {
             // Cleared in EXStart, so a snapshot is restored only once.
             isTimeReversal = true;
+            if (isInfinity) LevelID = -LevelID;
             ViewRoot.Main.ReturnTo(View<GameView>.Info);
             ViewRoot.Main.RefreshCurrentView();
         },0);

@@ -26,6 +26,8 @@ public class HttpManager
             else
             {
                 Debug.LogError("Request URL error : " + www.error);
+                if (onFinish != null)
+                    onFinish(null);
             }
         }
     }

@@ -103,18 +103,16 @@ public class LaserTip : EXMonoBehaviour {
                     break;
                 }
             }
-            // Segments are stored in reverse, so laserParts[0] is the one drawn last;
-            // lengths.Count is assumed equal to laserParts.Count here, since the index is counted
-            // from laserParts.Count.
+            // Segments are stored in reverse, so laserParts[0] is the one drawn last.
             for (int i = 0; i < lengths.Count; i++) {
-                laserParts[i].maxLength = lengths[laserParts.Count - 1 - i];
-                laserParts[i].transform.position = points[laserParts.Count - 1 - i];
-                var a = VectorAngle(dirs[laserParts.Count - 1 - i], Vector2.right);
-                laserParts[i].transform.rotation = Quaternion.Euler(new Vector3(0, 0, a));
+                laserParts[laserParts.Count - 1 - i].maxLength = lengths[i];
+                laserParts[laserParts.Count - 1 - i].transform.position = points[i];
+                var a = VectorAngle(dirs[i], Vector2.right);
+                laserParts[laserParts.Count - 1 - i].transform.rotation = Quaternion.Euler(new Vector3(0, 0, a));
             }
             int maxL = 4;
             bool realMaxLength = false;
-            for (int i = 0; i < laserParts.Count; i++) {
+            for (int i = 0; i < points.Count; i++) {
                 o = points[i];
                 dir = dirs[i];
                 var o1 = ( Vector2 ) ( Quaternion.Euler(0, 0, 90) * dir.normalized * r / ViewRoot.WorldScale );

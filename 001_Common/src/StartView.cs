@@ -30,7 +30,8 @@ public class StartView : View<StartView>
                 InitBeadWheel();
             }, 0.01f);
         }
-        AS = gameObject.AddComponent<AudioSource>();
+        if (AS == null)
+            AS = gameObject.AddComponent<AudioSource>();
         AS.clip = SoundManager.Load("new/peergynt.ogg");
         // Title music starts only if sound is on. It is never set to loop.
         if(SoundManager.SoundState)

@@ -272,7 +272,7 @@ public class TeachBeadWheel : EXMonoBehaviour
                 float power0 = Mathf.Max(1f, (3735 - 15 * beads.Count) / 26f);
                 // The sine of the offset angle means a shot straight at the centre adds no spin,
                 // while a tangential hit adds the full power.
-                rotateAnimation.angularVelocity = Mathf.Sin(offsetAngle * Mathf.Deg2Rad) * power0;
+                rotateAnimation.angularVelocity += Mathf.Sin(offsetAngle * Mathf.Deg2Rad) * power0;
             }
         }
     }

@@ -129,7 +129,7 @@ public class TeachCannon : EXMonoBehaviour
     {
         foreach (TeachBead b in beads)
         {
-            b.DOKill();
+            b.transform.DOKill();
         }
     }
 

@@ -67,9 +67,9 @@ public class TeachLaserTip : EXMonoBehaviour
             for (int i = 0; i < lengths.Count; i++)
             {
                 int k = laserParts.Count - 1 - i;
-                laserParts[i].maxLength = lengths[k];
-                laserParts[i].transform.position = points[k];
-                laserParts[i].transform.rotation = Quaternion.Euler(new Vector3(0, 0, VectorAngle(dirs[k], Vector2.right)));
+                laserParts[k].maxLength = lengths[i];
+                laserParts[k].transform.position = points[i];
+                laserParts[k].transform.rotation = Quaternion.Euler(new Vector3(0, 0, VectorAngle(dirs[i], Vector2.right)));
             }
             // Layer 8: the wheel's beads; the first one met shortens the last segment.
             int maxL = 4;

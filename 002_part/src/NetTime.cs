@@ -25,14 +25,18 @@ public class NetTime
             using (var streamReader = new StreamReader(response.GetResponseStream()))
             {
                 // The value after the first '=' is read as milliseconds since 1970 UTC; a body
-                // without '=' throws here and takes the retry path.
-                long.TryParse(streamReader.ReadToEnd().Split('=')[1], out t);   
+                // without '=', or with no number after it, throws here and takes the retry path.
+                t = long.Parse(streamReader.ReadToEnd().Split('=')[1]);
             }
-            _SyncTime = new DateTime(1970, 1, 1).AddMilliseconds(t);
-            // The Unspecified kind from the line above is treated as UTC when converted.
-            _SyncTime = TimeZone.CurrentTimeZone.ToLocalTime(_SyncTime);
-            _Stopwatch.Reset();
-            _Stopwatch.Start();
+            // Locked with Now, which a retry on a timer thread may race.
+            lock (_Stopwatch)
+            {
+                _SyncTime = new DateTime(1970, 1, 1).AddMilliseconds(t);
+                // The Unspecified kind from the line above is treated as UTC when converted.
+                _SyncTime = TimeZone.CurrentTimeZone.ToLocalTime(_SyncTime);
+                _Stopwatch.Reset();
+                _Stopwatch.Start();
+            }
         }
         catch (Exception)
         {
@@ -56,7 +60,8 @@ public class NetTime
         {
             // Fetched time plus the time elapsed since the stopwatch restarted at the last
             // successful sync.
-            return _SyncTime.Add(_Stopwatch.Elapsed);
+            lock (_Stopwatch)
+                return _SyncTime.Add(_Stopwatch.Elapsed);
         }
     }
 }

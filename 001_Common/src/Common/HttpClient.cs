@@ -57,8 +57,9 @@ namespace Common
 
                 m_CallBack(httpWebRes);
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                m_CallBack((e as WebException)?.Response as HttpWebResponse);
             }
         }
     }

@@ -20,7 +20,7 @@ namespace Common
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
             request.Method = "GET";
             request.Timeout = timeout;
-            HttpWebResponse callbackRes = request.GetResponse() as HttpWebResponse;
+            using HttpWebResponse callbackRes = request.GetResponse() as HttpWebResponse;
             callback(callbackRes);
 
             if (callbackRes.StatusCode == HttpStatusCode.OK)
