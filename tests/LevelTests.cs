@@ -1,4 +1,4 @@
-// Jobs 4-8 of shared/JOBS.md: play a level, special bubbles, losing and reviving, winning, props in
+// Playing a level, special bubbles, losing and reviving, winning, props in
 // a level; then the rules they rest on (matches, stars). Each test builds the scene and goes from
 // the start menu over the map into its level, as a player would.
 using System;
@@ -10,7 +10,7 @@ using UnityEngine.EventSystems;
 using Xunit;
 using static TestSetup;
 
-public class LevelJobsTests : IDisposable
+public class LevelTests : IDisposable
 {
     readonly StringWriter log = new StringWriter();
     readonly TextWriter console = Console.Out;
@@ -19,7 +19,7 @@ public class LevelJobsTests : IDisposable
     static List<Bead> CannonBeads => Cannon.Instance.beads;
     static readonly float Touching = Bead.ShotRadius + Bead.CollisionRadius + 1; // a shot meets a wheel bead closer than this
 
-    public LevelJobsTests()
+    public LevelTests()
     {
         Console.SetOut(log);
     }
@@ -143,7 +143,6 @@ public class LevelJobsTests : IDisposable
         Assert.Same(GameFailedView.Current, ViewRoot.Main.CurrentView);
     }
 
-    // Job 4
     [Fact]
     public void PlayLevel_LayoutLoads_AimShowsArrow_ReleaseAboveCannonShoots_BouncesOffWallSticksAndTurnsWheel()
     {
@@ -246,7 +245,6 @@ public class LevelJobsTests : IDisposable
         Assert.Single(CannonBeads);
     }
 
-    // Job 5
     [Fact]
     public void SpecialBubbles_IceAndSpreadingIceBreakBesideAMatch_RockStays()
     {
@@ -305,7 +303,6 @@ public class LevelJobsTests : IDisposable
         Assert.True(shot == null);
     }
 
-    // Job 6
     [Fact]
     public void Losing_DangerBeadsEndTheGameOnlyAtAWall_FreeFirstReviveSpinsOuterRingsOff()
     {
@@ -380,7 +377,6 @@ public class LevelJobsTests : IDisposable
         Assert.True(GameView.Current == null && GameControl.Instance == null);
     }
 
-    // Job 7
     [Fact]
     public void Winning_ShakenEmpty_ThreeStored_NextUnlocked_SecondScreenDrawsBonus_NextOpensIt()
     {
@@ -455,7 +451,6 @@ public class LevelJobsTests : IDisposable
         Assert.Equal((Vector3)SelectLevelView.slidePosition, View<SelectLevelView>.Current.scrollContext.localPosition);
     }
 
-    // Job 8
     [Fact]
     public void Props_ChangeShotSwaps_SpinClearsOuterRingsRefusedWhileSpinning_RefreshReloads_BombLoadsRangeClear_ShakeClearsOneType()
     {

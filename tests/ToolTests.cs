@@ -1,4 +1,4 @@
-// Jobs 13-20 of shared/JOBS.md: sound and counters, banner, SDK demo screen, rating screen, graphics
+// The tools: sound and counters, banner, SDK demo screen, rating screen, graphics
 // quality, file picker, network time and the helpers; then the rules and error paths they rest on.
 using System;
 using System.Collections.Generic;
@@ -14,19 +14,19 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-public class ToolJobsTests : IDisposable
+public class ToolTests : IDisposable
 {
     readonly StringWriter log = new StringWriter();
     readonly TextWriter console = Console.Out;
     readonly string cwd = Directory.GetCurrentDirectory();
-    readonly string dir = Path.Combine(Path.GetTempPath(), "ToolJobsTests." + Guid.NewGuid().ToString("N"));
+    readonly string dir = Path.Combine(Path.GetTempPath(), "ToolTests." + Guid.NewGuid().ToString("N"));
     readonly List<HttpListener> servers = new List<HttpListener>();
 
-    public ToolJobsTests()
+    public ToolTests()
     {
         UnityStandIn.Reset();
         // One file a process: test runs of other processes share the temp folder.
-        UnityStandIn.PlayerPrefsFile = Path.Combine(Path.GetTempPath(), "ToolJobsTests.PlayerPrefs." + Environment.ProcessId + ".json");
+        UnityStandIn.PlayerPrefsFile = Path.Combine(Path.GetTempPath(), "ToolTests.PlayerPrefs." + Environment.ProcessId + ".json");
         PlayerPrefs.DeleteAll();
         EXMonoBehaviour.Preloading = false;
         Directory.CreateDirectory(dir);
@@ -111,7 +111,6 @@ public class ToolJobsTests : IDisposable
         GameData.Init();
     }
 
-    // Job 13
     [Fact]
     public void SoundAndCounters_ToggleIsKeptAndMutesPlay_BarsShowTheSavedStarLaserAndSpinCounts()
     {
@@ -156,7 +155,6 @@ public class ToolJobsTests : IDisposable
         Assert.False(bar.gameObject.activeSelf);
     }
 
-    // Job 14
     [Fact]
     public void Banner_ClosingHidesItsCloseButton()
     {
@@ -169,7 +167,7 @@ public class ToolJobsTests : IDisposable
         Assert.Contains("close banner", Lines());
     }
 
-    // Job 15: two buttons a row (a row is a tenth of the 1280 px screen), the rewarded ad and the
+    // Two buttons a row (a row is a tenth of the 1280 px screen), the rewarded ad and the
     // pay button alone on theirs, then share, analytics and quit.
     [Fact]
     public void DemoScreen_EachButtonCallsItsSdkCallAndLogsTheAnswer()
@@ -212,7 +210,6 @@ public class ToolJobsTests : IDisposable
         Assert.Equal("TJSDKBase.QuitGame", Lines().Last());
     }
 
-    // Job 16
     [Fact]
     public void RatingScreen_FillsTheChannelList_AndRatesOnTheChosenChannel()
     {
@@ -241,7 +238,6 @@ public class ToolJobsTests : IDisposable
         return q;
     }
 
-    // Job 17
     [Fact]
     public void GraphicsQuality_LowScreenPlaysAtLowAndShowsMenusAtMiddle()
     {
@@ -264,7 +260,6 @@ public class ToolJobsTests : IDisposable
         File.WriteAllText(Path.Combine(dir, "sub", "b.txt"), "b");
     }
 
-    // Job 18
     [Fact]
     public void FilePicker_DoubleClickOpensAFolderThenReturnsAFilesPath_ThenTheDialogGoesAway()
     {
@@ -294,7 +289,6 @@ public class ToolJobsTests : IDisposable
         Assert.Equal(new[] { Path.Combine(Path.GetDirectoryName(Directory.GetCurrentDirectory()), "a.txt") }, chosen);
     }
 
-    // Job 19
     [Fact]
     public void NetTime_RetriesWhileUnreachable_ThenSyncsFromTheTimeServer()
     {
@@ -308,7 +302,6 @@ public class ToolJobsTests : IDisposable
         Assert.InRange((NetTime.Now - DateTime.Now).TotalSeconds, -2, 2);
     }
 
-    // Job 20
     [Fact]
     public void Helpers_AesRoundTrip_GetsFromALocalServer_Paths_AndStackOrder()
     {

@@ -1,5 +1,5 @@
-// Jobs 1, 2, 3, 9, 10, 11 and 12 of shared/JOBS.md (loading screen, start menu, level map, endless
-// mode, tutorials, daily lottery, shop and packs) run through the game's views on the scene of
+// The loading screen, start menu, level map, endless
+// mode, tutorials, daily lottery, shop and packs run through the game's views on the scene of
 // example/Scene.cs; then the rules they rest on (GameData records and unlocks, props, daily gift).
 using System;
 using System.IO;
@@ -8,12 +8,12 @@ using UnityEngine;
 using Xunit;
 using static TestSetup;
 
-public class ViewJobsTests : IDisposable
+public class ViewTests : IDisposable
 {
     readonly StringWriter log = new StringWriter();
     readonly TextWriter console = Console.Out;
 
-    public ViewJobsTests()
+    public ViewTests()
     {
         Console.SetOut(log);
     }
@@ -68,7 +68,6 @@ public class ViewJobsTests : IDisposable
 
     static LevelButton[] Buttons(SelectLevelView map) => map.levelContext.GetComponentsInChildren<LevelButton>(true);
 
-    // Job 1
     [Fact]
     public void LoadingScreen_LoadsEverything_FillsTheBar_ThenOpensTheStartMenuWithItsWheel()
     {
@@ -96,7 +95,6 @@ public class ViewJobsTests : IDisposable
         Assert.Same(View<StartView>.Current, ViewRoot.Main.CurrentView);
     }
 
-    // Job 2
     [Fact]
     public void StartMenu_NewPlayerPlaysLevel1OverTheMap_WithTitleMusic()
     {
@@ -128,7 +126,6 @@ public class ViewJobsTests : IDisposable
         Assert.True(View<GameView>.Current == null);
     }
 
-    // Job 3
     [Fact]
     public void LevelMap_NewPlayer_LockedButtonsDimmed_FloorText_HandTip_ScrollCulls_LockedEndlessPrompt_ClickOpensLevel1()
     {
@@ -171,7 +168,6 @@ public class ViewJobsTests : IDisposable
         Assert.False(map.gameObject.activeSelf);
     }
 
-    // Job 9
     [Fact]
     public void LevelMapAndEndless_StarsOnButtons_EntryOpens_EachClearedWheelAddsASavedStarAndRebuildsTheRound()
     {
@@ -236,7 +232,6 @@ public class ViewJobsTests : IDisposable
         Assert.True(GameControl.Instance.isInfinity);
     }
 
-    // Job 10
     [Fact]
     public void Tutorial_DemoBoardReplaysEvery5s_ClosingStartsTheSpinUp_LaserLevelShowsItsGuide()
     {
@@ -306,7 +301,6 @@ public class ViewJobsTests : IDisposable
         Assert.Equal(new[] { 10, 12, 11, 13, 14, 15, 16, 17 }, GameData.TeachLevels.Skip(9).Select(t => t.layout.Values.Max()));
     }
 
-    // Job 11
     [Fact]
     public void Lottery_HiddenUntilTimeSyncs_FreeSpinGrantsItsSectorsProp_ThenCountdown_AdSpinRefused()
     {
@@ -364,7 +358,6 @@ public class ViewJobsTests : IDisposable
         Assert.False(GameData.HasDailyGift);
     }
 
-    // Job 12
     [Fact]
     public void Shop_PromptWhileLocked_OpensAt9Stars_UnpaidGrantsNothing_PaidGrantsThePack()
     {
@@ -441,7 +434,7 @@ public class ViewJobsTests : IDisposable
         Assert.All(Enumerable.Range(2, 932), n => Assert.True(GameData.IsLevelLocked(n)));
 
         Won(1, 1, 2);
-        var copy = Path.Combine(Path.GetTempPath(), "ViewJobsTests." + Guid.NewGuid().ToString("N") + ".json");
+        var copy = Path.Combine(Path.GetTempPath(), "ViewTests." + Guid.NewGuid().ToString("N") + ".json");
         File.Copy(UnityStandIn.PlayerPrefsFile, copy);
         try
         {
