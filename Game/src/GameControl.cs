@@ -402,26 +402,26 @@ public class GameControl : EXMonoBehaviour, IPointerDownHandler, IPointerUpHandl
         // -260 reaches 1, which ends the game.
         foreach (var item in BeadWheel.Instance.dangerBeads) {
             Vector3 pos = (Vector3)item.trulyPos;
-            float radiu = 0;
+            float angle = 0;
             float ratio = 0;
-            Vector2 bottomVector2 = Vector2.up;
+            Vector2 axis = Vector2.up;
             // The vertical check runs only for beads above the wheel centre. Its limit is half the
             // rect height, minus the wheel's local y, plus r/2.
             if (pos.y > 0) {
-                radiu = Vector2.Angle(bottomVector2, pos) * Mathf.Deg2Rad;
+                angle = Vector2.Angle(axis, pos) * Mathf.Deg2Rad;
                 ratio = Mathf.Clamp01(
-                Mathf.Cos(radiu)
+                Mathf.Cos(angle)
                 * (pos.magnitude + Bead.CollisionRadius / 2) / 
                 (unCollisionRect.height / 2 - BeadWheel.Instance.transform.localPosition.y + Bead.CollisionRadius / 2)
                 );
             }
             if (pos.x < 0)
-                bottomVector2 = Vector2.left;
+                axis = Vector2.left;
             else
-                bottomVector2 = Vector2.right;
-            radiu = Vector2.Angle(bottomVector2, pos) * Mathf.Deg2Rad;
+                axis = Vector2.right;
+            angle = Vector2.Angle(axis, pos) * Mathf.Deg2Rad;
             ratio = Mathf.Max(ratio, Mathf.Clamp01(
-                Mathf.Cos(radiu)
+                Mathf.Cos(angle)
                 * (pos.magnitude + Bead.CollisionRadius / 2) / wallCollisionRadius
                 ));
             item.dangerRatio = ratio;
