@@ -755,7 +755,7 @@ public class GameControl : EXMonoBehaviour, IPointerDownHandler, IPointerUpHandl
         }
 
         if (clearCount > 12) {
-            var prompt = PrefabManager.New("ScorePrompt");
+            PrefabManager.New("ScorePrompt");
         }
 
         // A collision with a layer-9 bead triggers FindNextSpread.
@@ -791,8 +791,7 @@ public class GameControl : EXMonoBehaviour, IPointerDownHandler, IPointerUpHandl
     public void DoRevive() {
         // Revive order is a free revive when GameData.FailCount is 1, then an owned Spin prop,
         // then at most one ad per game while the ad location is open, then a purchase.
-        bool seeFreeAD = GameData.FailCount == 1;
-        if (seeFreeAD) {
+        if (GameData.FailCount == 1) {
             ToRevive(true);
         } else {
             if(Prop.GetCount(PropType.Spin) > 0) {
