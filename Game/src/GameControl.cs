@@ -898,11 +898,11 @@ public class GameControl : EXMonoBehaviour, IPointerDownHandler, IPointerUpHandl
         var skullEffect = PrefabManager.New("SkullEffect");
         skullEffect.transform.SetParent(transform, false);
         skullEffect.transform.position = b.transform.position;
-        skullEffect.transform.DOScale(Vector3.one * 8, 4);
+        skullEffect.transform.DOScale(Vector3.one * 8, SkullTime);
         // Spins 270° in a random direction while growing and fading over the same 4 s.
-        skullEffect.transform.DORotateQuaternion(Quaternion.Euler(0, 0, 270 * (UnityEngine.Random.Range(0, 2) * 2 - 1)), 4);
-        skullEffect.AddComponent<CanvasGroup>().DOFade(0, 4f);
-        Destroy(skullEffect, 4f);
+        skullEffect.transform.DORotateQuaternion(Quaternion.Euler(0, 0, 270 * (UnityEngine.Random.Range(0, 2) * 2 - 1)), SkullTime);
+        skullEffect.AddComponent<CanvasGroup>().DOFade(0, SkullTime);
+        Destroy(skullEffect, SkullTime);
         DoGameOver();
         ProtectImage.Add(false);
         Timer.DelayToDo(() => {
