@@ -129,7 +129,7 @@ public class LaserTip : EXMonoBehaviour {
                 float d1 = 999;
                 float d2 = 999;
                 float d3 = 999;
-                float dd1 = 0;
+                float dist = 0;
                 if (c2d1) {
                     has = true;
                     d1 = Vector2.Distance(c2d1.point, o);
@@ -145,16 +145,16 @@ public class LaserTip : EXMonoBehaviour {
                 if (d2 < d1 && d2 < d3) {
                     c2d1 = c2d2;
                     lo = o2;
-                    dd1 = d2;
+                    dist = d2;
                 } else if (d3 < d1 && d3 < d2) {
                     c2d1 = c2d3;
                     lo = o1;
-                    dd1 = d3;
+                    dist = d3;
                 } else {
-                    dd1 = d1;
+                    dist = d1;
                 }
                 if (has) {
-                    laserParts[0].maxLength = dd1 * ViewRoot.WorldScale;
+                    laserParts[0].maxLength = dist * ViewRoot.WorldScale;
                     maxL = i + 1;
                     realMaxLength = true;
                     break;
@@ -236,10 +236,10 @@ public class LaserTip : EXMonoBehaviour {
         if (from == Vector2.one || to == Vector2.one) {
             return 0;
         } else {
-            float num1 = Vector2.Angle(from, to);
+            float angle = Vector2.Angle(from, to);
             Vector3 cross = Vector3.Cross(from, to);
             // Gives a signed angle: clockwise from 'to' comes out negative.
-            return cross.z > 0 ? -num1 : num1;
+            return cross.z > 0 ? -angle : angle;
         }
     }
 }
