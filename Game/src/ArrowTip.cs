@@ -35,17 +35,17 @@ public class ArrowTip : EXMonoBehaviour {
 			
 			// Cosine of the corner angle: beyond it the ray leaves through the side edge,
 			// otherwise through the top. E.g. x=360, y=1280 gives about 0.27.
-			float temp = x / Mathf.Sqrt(Mathf.Pow(x, 2) + Mathf.Pow(y, 2));
-			float withListLength = 0;
+			float cornerCos = x / Mathf.Sqrt(Mathf.Pow(x, 2) + Mathf.Pow(y, 2));
+			float cos = 0;
 			float lengthLimit = 0;
 			// Folds left-pointing angles onto the right so one side/top test covers both halves.
 			if(angle > 90) {
 				angle = 180 - angle;
 			}
 			if(angle != 90) {
-				withListLength = Mathf.Cos(angle * Mathf.Deg2Rad);
-				if(withListLength > temp) { // right side
-					lengthLimit = x / withListLength;
+				cos = Mathf.Cos(angle * Mathf.Deg2Rad);
+				if(cos > cornerCos) { // right side
+					lengthLimit = x / cos;
 				} else { // top
 					lengthLimit = y / Mathf.Sin(angle * Mathf.Deg2Rad);
 				}
