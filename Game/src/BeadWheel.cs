@@ -535,9 +535,9 @@ public class BeadWheel : EXMonoBehaviour
 
     public void ShakeClear()
     {
-        GameObject iceEffect = PrefabManager.New("ShakeClearEffect");
-        iceEffect.transform.SetParent(GameControl.Instance.transform, false);
-        iceEffect.transform.position = transform.position;
+        GameObject effect = PrefabManager.New("ShakeClearEffect");
+        effect.transform.SetParent(GameControl.Instance.transform, false);
+        effect.transform.position = transform.position;
         //首先确定消除的泡泡
         List<BeadType> typesIn = new List<BeadType>();
         foreach (var b in existTypes)
@@ -674,7 +674,7 @@ public class BeadWheel : EXMonoBehaviour
             //广度优先搜索，这里不会出现死循环(会标记所有访问过的place)
             Queue<Point> tempNext = new Queue<Point>();
             List<Point> tempHas = new List<Point>();
-            var lastBtype = beads[point.key].beadType;
+            var type = beads[point.key].beadType;
             tempNext.Enqueue(point);
             while (tempNext.Count > 0)
             {
@@ -691,7 +691,7 @@ public class BeadWheel : EXMonoBehaviour
                             //如果是冰块
                             nearIce.Add(p);
                         }
-                        else if (beads[p.key].beadType == lastBtype)
+                        else if (beads[p.key].beadType == type)
                         {
                             result.Add(p);
                             GetAllDir(p, (Point p0) => { tempNext.Enqueue(p0); });
