@@ -44,8 +44,7 @@ public class AnotherBeadWheel : EXMonoBehaviour {
 	public void RemoveBead(Point p) {
 		// Unknown keys are ignored, so removing twice is harmless.
 		if(beads.ContainsKey(p.key)) {
-			GameObject go = beads[p.key].gameObject;
-			GameObject.Destroy(go);
+			GameObject.Destroy(beads[p.key].gameObject);
 			beads.Remove(p.key);
 			AnotherCamera.Instance.Draw();
 		}

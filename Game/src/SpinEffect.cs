@@ -36,7 +36,7 @@ public class SpinEffect : EXMonoBehaviour {
     /// </summary>
     public static SpinEffect Create()
     {
-        var go = PrefabManager.New("SpinEffect");
+        PrefabManager.New("SpinEffect");
         Instance.DoSpin();
         return Instance;
     }
