@@ -14,15 +14,15 @@ public class LotteryView : View<LotteryView> {
     public Text timeText;
     public Text timeUnitText;
     public Text infoText;
-    int spinScale = 0;
+    int lastSector = 0;
     public override void EXStart() {
         base.EXStart();
         Refresh();
         StartCoroutine(MoveIn());
-        // Random start angle. spinScale tracks the 45° sector so a tick plays on each sector
+        // Random start angle. lastSector tracks the 45° sector so a tick plays on each sector
         // change.
         luckWheel.transform.rotation = Quaternion.Euler(0, 0, UnityEngine.Random.Range(0, 260));
-        spinScale = (int)(luckWheel.transform.eulerAngles.z / 45.0f);
+        lastSector = (int)(luckWheel.transform.eulerAngles.z / 45.0f);
 
     }
     System.Collections.IEnumerator MoveIn() {
@@ -43,16 +43,16 @@ public class LotteryView : View<LotteryView> {
             titleGO.localPosition = new Vector3(0, 413, 0);
             // DailyGiftTime is split on ':' and the fields are read by index: hours, minutes and
             // seconds are fields 0, 1 and 2.
-            var a = GameData.DailyGiftTime.Split(new char[] { ':' });
-            if (a[0] != "00") {
+            var parts = GameData.DailyGiftTime.Split(new char[] { ':' });
+            if (parts[0] != "00") {
                 // Leading zeros are dropped; "05" shows as "5".
-                timeText.text = a[0].TrimStart(new char[] { '0' });
+                timeText.text = parts[0].TrimStart(new char[] { '0' });
                 timeUnitText.text = "小时";
-            } else if (a[1] != "00") {
-                timeText.text = a[1].TrimStart(new char[] { '0' });
+            } else if (parts[1] != "00") {
+                timeText.text = parts[1].TrimStart(new char[] { '0' });
                 timeUnitText.text = "分钟";
             } else {
-                timeText.text = a[2].TrimStart(new char[] { '0' });
+                timeText.text = parts[2].TrimStart(new char[] { '0' });
                 timeUnitText.text = "秒";
             }
             wheelGO.SetActive(false);
@@ -103,9 +103,9 @@ public class LotteryView : View<LotteryView> {
                 GetGift();
                 break;
             } else {
-                var a = (int)(luckWheel.transform.eulerAngles.z / 45.0f);
-                if (spinScale != a) {
-                    spinScale = a;
+                var sector = (int)(luckWheel.transform.eulerAngles.z / 45.0f);
+                if (lastSector != sector) {
+                    lastSector = sector;
                     SoundManager.Play("new/click2.ogg", 1);
                 }
             }
@@ -118,11 +118,11 @@ public class LotteryView : View<LotteryView> {
     private void GetGift() {
         #region 获得礼物
         if (GameData.GetDailyGift()) {
-            float Eluckz = luckWheel.transform.eulerAngles.z;//获取当前转盘z轴角度
+            float angle = luckWheel.transform.eulerAngles.z;//获取当前转盘z轴角度
             // 角度为0,2,5时：地洞+1
             // 角度为1,4,6时：雷达+1
             // 角度为3,7时：魔杖+1
-            switch ((int)Mathf.Abs(Eluckz / 45.0f)) {
+            switch ((int)Mathf.Abs(angle / 45.0f)) {
                 case 0:
                 case 2:
                 case 5:
