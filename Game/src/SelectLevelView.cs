@@ -109,16 +109,16 @@ public class SelectLevelView : View<SelectLevelView>
                 // width.
                 if (i % GameData.LevelPos.Length == 0 && i / GameData.LevelPos.Length == lockFloor)
                 {
-                    var go2 = new GameObject("LevelPathDotLine");
-                    go2.SetActive(false);
-                    go2.transform.SetParent(levelContext, false);
-                    go2.transform.localPosition = (lockFloor * 2000 + 100) * Vector2.up;
-                    levelPathDotLines.Add(go2);
-                    unlockInfoGO.transform.localPosition = go2.transform.localPosition + new Vector3(-170, 50);
+                    var line = new GameObject("LevelPathDotLine");
+                    line.SetActive(false);
+                    line.transform.SetParent(levelContext, false);
+                    line.transform.localPosition = (lockFloor * 2000 + 100) * Vector2.up;
+                    levelPathDotLines.Add(line);
+                    unlockInfoGO.transform.localPosition = line.transform.localPosition + new Vector3(-170, 50);
                     for (int j = 0; j < 13; j++)
                     {
                         go = PrefabManager.New("LevelPathDot");
-                        go.transform.SetParent(go2.transform, false);
+                        go.transform.SetParent(line.transform, false);
                         go.transform.localPosition = Vector2.right * (-6 + j) * ViewRoot.GameResolution.x / 13;
                     }
                 }
@@ -190,19 +190,19 @@ public class SelectLevelView : View<SelectLevelView>
     /// </summary>
     void UnlockAnimation()
     {
-        var go2 = new GameObject("LevelPathDotLine");
-        go2.transform.SetParent(levelContext, false);
-        go2.transform.localPosition = ((lockFloor - 1) * 2000 + 100) * Vector2.up;
+        var line = new GameObject("LevelPathDotLine");
+        line.transform.SetParent(levelContext, false);
+        line.transform.localPosition = ((lockFloor - 1) * 2000 + 100) * Vector2.up;
         for (int j = 0; j < 13; j++)
         {
             var go = PrefabManager.New("LevelPathDot");
-            go.transform.SetParent(go2.transform, false);
+            go.transform.SetParent(line.transform, false);
             go.transform.localPosition = Vector2.right * (-6 + j) * ViewRoot.GameResolution.x / 13;
         }
 
-        go2.transform.DOLocalMoveX(-ViewRoot.GameResolution.x, 2.8f).SetEase(Ease.OutQuad).OnComplete(() =>
+        line.transform.DOLocalMoveX(-ViewRoot.GameResolution.x, 2.8f).SetEase(Ease.OutQuad).OnComplete(() =>
         {
-            Destroy(go2);
+            Destroy(line);
         });
     }
 
