@@ -141,43 +141,39 @@ public class InitView : MonoBehaviour {
     /// </summary>
     public void InitBeadWheel() {
         for (int y = 2; y < 4; y++) {
-            int x1 = 0;
-            int x2 = y * 2;
+            int py = 0;
+            int px = y * 2;
             for (int j = 0; j < y; j++) {
-                int dX1 = 1;
-                if (x2 != 0) {
-                    dX1 = 2;
+                int xSigns = 1;
+                if (px != 0) {
+                    xSigns = 2;
                 }
-                for (int i1 = 0; i1 < dX1; i1++) {
-                    int dX2 = 1;
-                    if (x1 != 0) {
-                        dX2 = 2;
+                for (int i1 = 0; i1 < xSigns; i1++) {
+                    int ySigns = 1;
+                    if (py != 0) {
+                        ySigns = 2;
                     }
-                    for (int i2 = 0; i2 < dX2; i2++) {
-                        int xx = x2;
-                        int yy = x1;
-                        AddBead(new Point(xx, yy));
-                        x1 = -x1;
+                    for (int i2 = 0; i2 < ySigns; i2++) {
+                        AddBead(new Point(px, py));
+                        py = -py;
                     }
-                    x1 = Mathf.Abs(x1);
-                    x2 = -x2;
+                    py = Mathf.Abs(py);
+                    px = -px;
                 }
-                x2 = Mathf.Abs(x2);
-                x1++;
-                x2--;
+                px = Mathf.Abs(px);
+                py++;
+                px--;
             }
             for (int i = 0; i < y + 1; i++) {
                 // This loop flips y's sign on each bead, so it is reset to positive here and
                 // before the outer loop tests y < 4 again.
                 y = Mathf.Abs(y);
-                int dX1 = 1;
+                int ySigns = 1;
                 if (y != 0) {
-                    dX1 = 2;
+                    ySigns = 2;
                 }
-                for (int j = 0; j < dX1; j++) {
-                    int xx = i * 2 - Mathf.Abs(y);
-                    int yy = y;
-                    AddBead(new Point(xx, yy));
+                for (int j = 0; j < ySigns; j++) {
+                    AddBead(new Point(i * 2 - Mathf.Abs(y), y));
                     y = -y;
                 }
 

@@ -95,9 +95,7 @@ public class StartView : View<StartView>
                 {
                     for (int m = (j != 0) ? 2 : 1, b = 0; b < m; b++)
                     {
-                        var kk = i;
-                        var jj = j;                        
-                        AddBead(new Point(kk, jj));
+                        AddBead(new Point(i, j));
                         j = -j;
                     }
                     j = Mathf.Abs(j);
@@ -110,9 +108,7 @@ public class StartView : View<StartView>
             {
                 for (int m = (k != 0) ? 2 : 1, a = 0; a < m; a++)
                 {
-                    var ii = j * 2 - Mathf.Abs(k);
-                    var jj = k;
-                    AddBead(new Point(ii, jj));
+                    AddBead(new Point(j * 2 - Mathf.Abs(k), k));
                     k = -k;
                 }
             }
