@@ -24,9 +24,9 @@ public class PromptBox : EXMonoBehaviour {
 
     /// <summary>
     /// pos is a world position; title may be null (no title line); spritePath is the bubble's
-    /// background; n is the size it pops to.
+    /// background; scale is the size it pops to.
     /// </summary>
-    public static PromptBox Create(Vector3 pos, string text, string title, string spritePath, float n) {
+    public static PromptBox Create(Vector3 pos, string text, string title, string spritePath, float scale) {
         if (Instance != null) Destroy(Instance.gameObject);
         PrefabManager.New("PromptBox");
         var box = Instance;
@@ -37,7 +37,7 @@ public class PromptBox : EXMonoBehaviour {
         box.titleText.text = title;
         box.contentText.text = text;
         box.transform.localScale = Vector3.zero;
-        box.transform.DOScale(Vector3.one * n, 0.2f);
+        box.transform.DOScale(Vector3.one * scale, 0.2f);
         Timer.DelayToDo(box, box.DoOut, showTime);
         return box;
     }
