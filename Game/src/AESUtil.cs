@@ -33,7 +33,7 @@ public class AESUtil
         {
             return null;
         }
-        Byte[] toEncryptArray = Convert.FromBase64String(str);
+        Byte[] toDecryptArray = Convert.FromBase64String(str);
 
         RijndaelManaged rm = new RijndaelManaged
         {
@@ -43,7 +43,7 @@ public class AESUtil
         };
 
         ICryptoTransform cTransform = rm.CreateDecryptor();
-        Byte[] resultArray = cTransform.TransformFinalBlock(toEncryptArray, 0, toEncryptArray.Length);
+        Byte[] resultArray = cTransform.TransformFinalBlock(toDecryptArray, 0, toDecryptArray.Length);
         return Encoding.UTF8.GetString(resultArray);
     }
 }
