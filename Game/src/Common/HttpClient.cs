@@ -33,8 +33,7 @@ namespace Common
             HttpWebRequest request = WebRequest.Create(m_Url) as HttpWebRequest;
             request.Timeout = m_Timeout;
 
-            AsyncCallback callback = new AsyncCallback(OnRespone);
-            request.BeginGetResponse(callback, request);
+            request.BeginGetResponse(OnRespone, request);
         }
 
         public void OnRespone(IAsyncResult result)
