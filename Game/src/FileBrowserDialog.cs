@@ -6,12 +6,12 @@ using UnityEngine;
 /// </summary>
 public class FileBrowserDialog : MonoBehaviour
 {
-	private FileBrowser file;
+	private FileBrowser browser;
 
 	private void OnGUI()
 	{
-	    if (file != null)
-            file.OnGUI();
+	    if (browser != null)
+            browser.OnGUI();
 	}
 
     /// <summary>
@@ -22,7 +22,7 @@ public class FileBrowserDialog : MonoBehaviour
 	{
 		GameObject go = new GameObject("FileBrowserDialog");
 		var dialog = go.AddComponent<FileBrowserDialog>();
-		dialog.file = new FileBrowser(new Rect(0, 0, Screen.width, Screen.height), "选择文件", path =>
+		dialog.browser = new FileBrowser(new Rect(0, 0, Screen.width, Screen.height), "选择文件", path =>
 		{
 		    if (callback != null)
 		    {
