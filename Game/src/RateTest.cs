@@ -12,45 +12,45 @@ public class RateTest : MonoBehaviour {
     /// Each entry must spell a RateApp.Channel member exactly, because ButtonClick parses the
     /// chosen text back into that enum.
     /// </summary>
-    List<string> temoNames = new List<string> ();
+    List<string> channels = new List<string> ();
 
     void Start(){
         TJSDKBase.Instance.Setup ();
 
-        temoNames.Add ("unknown");
-        temoNames.Add ("appstore");
-        temoNames.Add ("google");
-        temoNames.Add ("oppo");
-        temoNames.Add ("vivo");
-        temoNames.Add ("huawei");
-        temoNames.Add ("meizu");
-        temoNames.Add ("jinli");
-        temoNames.Add ("lenovo");
-        temoNames.Add ("coolpay");
-        temoNames.Add ("yyb");
-        temoNames.Add ("qihoo");
-        temoNames.Add ("xiaomi");
-        temoNames.Add ("m4399");
-        temoNames.Add ("jiuyou");
-        temoNames.Add ("baidu");
-        temoNames.Add ("nubia");
-        temoNames.Add ("samsung");
-        temoNames.Add ("taptap");
-        temoNames.Add ("haoyou");
-        temoNames.Add ("xiaoqi");
-        temoNames.Add ("youyi");
-        temoNames.Add ("sougou");
-        temoNames.Add ("anzhi");
-        temoNames.Add ("ppzs");
-        temoNames.Add ("mmy");
-        temoNames.Add ("dangle");
-        temoNames.Add ("cczs");
-        temoNames.Add ("guopan");
-        temoNames.Add ("yyh");
-        temoNames.Add ("mzw");
-        temoNames.Add ("tongbu");
-        temoNames.Add ("yiwan");
-        UpdateDropDownItem (temoNames);
+        channels.Add ("unknown");
+        channels.Add ("appstore");
+        channels.Add ("google");
+        channels.Add ("oppo");
+        channels.Add ("vivo");
+        channels.Add ("huawei");
+        channels.Add ("meizu");
+        channels.Add ("jinli");
+        channels.Add ("lenovo");
+        channels.Add ("coolpay");
+        channels.Add ("yyb");
+        channels.Add ("qihoo");
+        channels.Add ("xiaomi");
+        channels.Add ("m4399");
+        channels.Add ("jiuyou");
+        channels.Add ("baidu");
+        channels.Add ("nubia");
+        channels.Add ("samsung");
+        channels.Add ("taptap");
+        channels.Add ("haoyou");
+        channels.Add ("xiaoqi");
+        channels.Add ("youyi");
+        channels.Add ("sougou");
+        channels.Add ("anzhi");
+        channels.Add ("ppzs");
+        channels.Add ("mmy");
+        channels.Add ("dangle");
+        channels.Add ("cczs");
+        channels.Add ("guopan");
+        channels.Add ("yyh");
+        channels.Add ("mzw");
+        channels.Add ("tongbu");
+        channels.Add ("yiwan");
+        UpdateDropDownItem (channels);
     }
 
     void UpdateDropDownItem(List<string> showNames)
