@@ -14,7 +14,7 @@ public class HandTip : EXMonoBehaviour
 
     float angle;
     float delta;
-    int num;
+    int loops;
 
     public override void EXAwake()
     {
@@ -23,7 +23,7 @@ public class HandTip : EXMonoBehaviour
     }
 
     /// <summary>
-    /// Runs after Create has set angle, delta and num. For example, the defaults 296 and 120 start
+    /// Runs after Create has set angle, delta and loops. For example, the defaults 296 and 120 start
     /// the hand 120 units away along a 296 degree direction.
     /// </summary>
     public override void EXStart()
@@ -39,7 +39,7 @@ public class HandTip : EXMonoBehaviour
             .Append(touchGO.transform.DOScale(Vector3.one, 0.3f))
             .Append(touchGO.transform.DOScale(Vector3.zero, 0.3f))
             .Append(handGO.transform.DOLocalMove(target, 0.7f))
-            .SetLoops(num)
+            .SetLoops(loops)
             .OnComplete(delegate ()
             {
                 Destroy(this.gameObject);
@@ -49,14 +49,14 @@ public class HandTip : EXMonoBehaviour
     /// <summary>
     /// Instance is set in EXAwake during New, so the fields are assigned before EXStart reads them.
     /// </summary>
-    public static HandTip Create(Vector2 pos, float a = 296, float d = 120, int n = 3)
+    public static HandTip Create(Vector2 pos, float angle = 296, float delta = 120, int loops = 3)
     {
         PrefabManager.New("HandTip");
         Instance.transform.SetParent(ViewRoot.Main.CurrentView.transform, false);
         Instance.transform.position = pos;
-        Instance.angle = a;
-        Instance.delta = d;
-        Instance.num = n;
+        Instance.angle = angle;
+        Instance.delta = delta;
+        Instance.loops = loops;
         return Instance;
     }
 }
