@@ -275,13 +275,13 @@ public class TeachGameControl : EXMonoBehaviour
 
     public void OnSkullCollider(TeachBead b)
     {
-        var result = PrefabManager.New("SkullEffect");
-        result.transform.SetParent(transform, false);
-        result.transform.position = b.transform.position;
-        result.transform.DOScale(Vector3.one * 8, 4f);
-        result.transform.DORotateQuaternion(Quaternion.Euler(0, 0, 270 * (Random.Range(0, 2) * 2 - 1)), 4f);
-        result.AddComponent<CanvasGroup>().DOFade(0, 4f);
-        Destroy(result, 4f);
+        var effect = PrefabManager.New("SkullEffect");
+        effect.transform.SetParent(transform, false);
+        effect.transform.position = b.transform.position;
+        effect.transform.DOScale(Vector3.one * 8, 4f);
+        effect.transform.DORotateQuaternion(Quaternion.Euler(0, 0, 270 * (Random.Range(0, 2) * 2 - 1)), 4f);
+        effect.AddComponent<CanvasGroup>().DOFade(0, 4f);
+        Destroy(effect, 4f);
     }
 
     public void OnZombieCollider(TeachBead b)
