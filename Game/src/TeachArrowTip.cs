@@ -47,9 +47,9 @@ public class TeachArrowTip : EXMonoBehaviour
             this.canvasGroup.alpha = Mathf.Lerp(this.canvasGroup.alpha, 1, 0.3f);
             // This is the cosine of the angle from the cannon to the top corner, e.g. width 360
             // and height 1000 give 360 / 1063 ≈ 0.34.
-            var maxAngle = width / Mathf.Sqrt(Mathf.Pow(width, 2) + Mathf.Pow(height, 2));
+            var cornerCos = width / Mathf.Sqrt(Mathf.Pow(width, 2) + Mathf.Pow(height, 2));
 
-            var h = 0f;
+            var cos = 0f;
             var l = 0f;
 
             // Folds left-leaning aims onto 0..90 so both sides use the same edge maths.
@@ -60,12 +60,12 @@ public class TeachArrowTip : EXMonoBehaviour
 
             if (angle != 90)
             {
-                h = Mathf.Cos(angle * Mathf.Deg2Rad);
+                cos = Mathf.Cos(angle * Mathf.Deg2Rad);
                 // A cosine above the corner's means the ray reaches the side edge before the top
                 // edge.
-                if (h > maxAngle)
+                if (cos > cornerCos)
                 {
-                    l = width / h;
+                    l = width / cos;
                 }
                 else
                 {
