@@ -199,7 +199,7 @@ public class TeachBead : EXMonoBehaviour
 
             var delta = (this.transform.localPosition - (Vector3)target).magnitude;
             // The ease's second value grows with distance, e.g. a bead 40 units away gets 2.
-            this.transform.DOLocalMove(target, 0.5f).SetEase(Ease.OutElastic, delta / 20f).OnComplete((TweenCallback)(() => { }));
+            this.transform.DOLocalMove(target, 0.5f).SetEase(Ease.OutElastic, delta / 20f).OnComplete(() => { });
         }
         else
         {
@@ -426,10 +426,10 @@ public class TeachBead : EXMonoBehaviour
             this.ice = false;
             this.spread = false;
             this.iceImage.gameObject.SetActive(true);
-            this.iceImage.DOColor(new Color(1, 1, 1, 0), 0.5f).OnComplete((TweenCallback)(() =>
+            this.iceImage.DOColor(new Color(1, 1, 1, 0), 0.5f).OnComplete(() =>
             {
                 this.iceImage.gameObject.SetActive(false);
-            }));
+            });
             SoundManager.Play("icebreaker2.wav", 1);
         }
     }
@@ -454,11 +454,11 @@ public class TeachBead : EXMonoBehaviour
             this.rb2d.velocity = Vector3.zero;
             this.rb2d.gravityScale = 1.5f;
             this.transform.DOScale(this.transform.localScale * 1.3f, 0.1f).SetEase(Ease.InBack)
-                .OnComplete((TweenCallback)(() =>
+                .OnComplete(() =>
                 {
                     this.canvasGroup.DOFade(0, 2);
                     this.transform.DOScale(Vector3.one, 2);
-                }));
+                });
 
             var dir = (this.transform.position - TeachBeadWheel.Instance.transform.position).normalized;
             rb2d.AddForce(new Vector2(UnityEngine.Random.Range(-1.5f, 1.5f), UnityEngine.Random.Range(2.5f, 3.5f)), ForceMode2D.Impulse);
