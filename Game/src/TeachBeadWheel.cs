@@ -355,7 +355,7 @@ public class TeachBeadWheel : EXMonoBehaviour
         while (restBeads.Count > 0)
         {
             List<Point> chipBeads = new List<Point>();
-            FindClip(chipBeads, restBeads[0]);
+            FindChip(chipBeads, restBeads[0]);
             bool willDrop = true;
             foreach (Point p in chipBeads)
             {
@@ -373,12 +373,12 @@ public class TeachBeadWheel : EXMonoBehaviour
         return chips;
     }
 
-    private void FindClip(List<Point> bs, Point point)
+    private void FindChip(List<Point> bs, Point point)
     {
         if (HasBead(point) && !bs.Contains(point))
         {
             bs.Add(point);
-            BeadWheel.GetAllDir(point, (Point p) => { FindClip(bs, p); });
+            BeadWheel.GetAllDir(point, (Point p) => { FindChip(bs, p); });
         }
     }
 
@@ -414,9 +414,9 @@ public class TeachBeadWheel : EXMonoBehaviour
 
     public void ShakeClear()
     {
-        GameObject iceEffect = PrefabManager.New("ShakeClearEffect");
-        iceEffect.transform.SetParent(TeachGameControl.Instance.transform, false);
-        iceEffect.transform.position = transform.position;
+        GameObject effect = PrefabManager.New("ShakeClearEffect");
+        effect.transform.SetParent(TeachGameControl.Instance.transform, false);
+        effect.transform.position = transform.position;
         //首先确定消除的泡泡
         List<BeadType> typesIn = new List<BeadType>();
         foreach (var b in existTypes)
