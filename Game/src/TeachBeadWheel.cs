@@ -548,7 +548,7 @@ public class TeachBeadWheel : EXMonoBehaviour
             //广度优先搜索，这里不会出现死循环(会标记所有访问过的place)
             Queue<Point> tempNext = new Queue<Point>();
             List<Point> tempHas = new List<Point>();
-            var lastBtype = beads[point.key].beadType;
+            var type = beads[point.key].beadType;
             tempNext.Enqueue(point);
             while (tempNext.Count > 0)
             {
@@ -565,7 +565,7 @@ public class TeachBeadWheel : EXMonoBehaviour
                             //如果是冰块
                             nearIce.Add(p);
                         }
-                        else if (beads[p.key].beadType == lastBtype)
+                        else if (beads[p.key].beadType == type)
                         {
                             result.Add(p);
                             BeadWheel.GetAllDir(p, (Point p0) => { tempNext.Enqueue(p0); });
