@@ -215,7 +215,6 @@ public class Bead : EXMonoBehaviour {
 				this.transform.DOScale(Vector3.one, 2f);
 			});
 			
-			Vector3 dir = (transform.position - BeadWheel.Instance.transform.position).normalized;
 			// Random upward kick so dropped beads scatter before gravity takes them.
 			rb2d.AddForce(new Vector2(UnityEngine.Random.Range(-1.5f, 1.5f), UnityEngine.Random.Range(2.5f, 3.5f)), ForceMode2D.Impulse);
 			

@@ -476,7 +476,7 @@ public class BeadWheel : EXMonoBehaviour
         while (restBeads.Count > 0)
         {
             List<Point> chipBeads = new List<Point>();
-            FindClip(chipBeads, restBeads[0]);
+            FindChip(chipBeads, restBeads[0]);
             bool willDrop = true;
             foreach (Point p in chipBeads)
             {
@@ -494,12 +494,12 @@ public class BeadWheel : EXMonoBehaviour
         return chips;
     }
 
-    private void FindClip(List<Point> bs, Point point)
+    private void FindChip(List<Point> bs, Point point)
     {
         if (HasBead(point) && !bs.Contains(point))
         {
             bs.Add(point);
-            GetAllDir(point, (Point p) => { FindClip(bs, p); });
+            GetAllDir(point, (Point p) => { FindChip(bs, p); });
         }
     }
 

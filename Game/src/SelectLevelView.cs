@@ -160,7 +160,7 @@ public class SelectLevelView : View<SelectLevelView>
         // First-run hint: with no stars yet, point at level 1.
         if (GameData.StarCount < 1)
         {
-            HandTip.Create(levelButtons[0].transform.position, 235, 120, 3).transform.SetParent(levelContext); ;
+            HandTip.Create(levelButtons[0].transform.position, 235, 120, 3).transform.SetParent(levelContext);
         }
         if(GameData.ShopLocked)
         {

@@ -460,7 +460,6 @@ public class TeachBead : EXMonoBehaviour
                     this.transform.DOScale(Vector3.one, 2);
                 });
 
-            var dir = (this.transform.position - TeachBeadWheel.Instance.transform.position).normalized;
             rb2d.AddForce(new Vector2(UnityEngine.Random.Range(-1.5f, 1.5f), UnityEngine.Random.Range(2.5f, 3.5f)), ForceMode2D.Impulse);
 
             var go = PoolManager.Pools["Pool"].Spawn("BeadPop2");
