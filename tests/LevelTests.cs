@@ -1,6 +1,6 @@
-// Playing a level, special bubbles, losing and reviving, winning, props in
-// a level; then the rules they rest on (matches, stars). Each test builds the scene and goes from
-// the start menu over the map into its level, as a player would.
+// Playing a level, special bubbles, losing and reviving, winning, props in a level; then the rules
+// they rest on (matches, stars). Each test builds the scene and goes from the start menu over the
+// map into its level, as a player would.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,5 +1,5 @@
-// The tools: sound and counters, banner, SDK demo screen, rating screen, graphics
-// quality, file picker, network time and the helpers; then the rules and error paths they rest on.
+// The tools: sound and counters, banner, SDK demo screen, rating screen, graphics quality, file
+// picker, network time and the helpers; then the rules and error paths they rest on.
 using System;
 using System.Collections.Generic;
 using System.IO;

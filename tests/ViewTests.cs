@@ -1,6 +1,6 @@
-// The loading screen, start menu, level map, endless
-// mode, tutorials, daily lottery, shop and packs run through the game's views on the scene of
-// example/Scene.cs; then the rules they rest on (GameData records and unlocks, props, daily gift).
+// The loading screen, start menu, level map, endless mode, tutorials, daily lottery, shop and packs
+// run through the game's views on the scene of example/Scene.cs; then the rules they rest on
+// (GameData records and unlocks, props, daily gift).
 using System;
 using System.IO;
 using System.Linq;
