@@ -275,13 +275,13 @@ public class TeachGameControl : EXMonoBehaviour
 
     public void OnSkullCollider(TeachBead b)
     {
-        var effect = PrefabManager.New("SkullEffect");
-        effect.transform.SetParent(transform, false);
-        effect.transform.position = b.transform.position;
-        effect.transform.DOScale(Vector3.one * 8, 4f);
-        effect.transform.DORotateQuaternion(Quaternion.Euler(0, 0, 270 * (Random.Range(0, 2) * 2 - 1)), 4f);
-        effect.AddComponent<CanvasGroup>().DOFade(0, 4f);
-        Destroy(effect, 4f);
+        var skullEffect = PrefabManager.New("SkullEffect");
+        skullEffect.transform.SetParent(transform, false);
+        skullEffect.transform.position = b.transform.position;
+        skullEffect.transform.DOScale(Vector3.one * 8, 4f);
+        skullEffect.transform.DORotateQuaternion(Quaternion.Euler(0, 0, 270 * (Random.Range(0, 2) * 2 - 1)), 4f);
+        skullEffect.AddComponent<CanvasGroup>().DOFade(0, 4f);
+        Destroy(skullEffect, 4f);
     }
 
     public void OnZombieCollider(TeachBead b)
